@@ -1,0 +1,33 @@
+using Athena;
+using System.IO;
+using System.Text;
+
+namespace Diomedes.Shared.Packets
+{
+    public class JoinDailyRacePacket : AthenaPacket
+    {
+        public static readonly PacketID ID = new PacketID(26198);
+
+        public override void Send(INetworkConnection conn)
+        {
+            var buffer = conn.RentBuffer();
+            using var stream = new MemoryStream(buffer);
+            using var writer = new BinaryWriter(stream, Encoding.UTF8);
+            writer.Write(ID);
+            AthenaWriteTo(writer);
+            conn.SendBuffer(buffer, (int)stream.Position);
+        }
+
+        public static JoinDailyRacePacket AthenaReadFrom(BinaryReader reader)
+        {
+
+            return new JoinDailyRacePacket()
+            {
+            };
+        }
+
+        public void AthenaWriteTo(BinaryWriter writer)
+        {
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Diomedes.Client.UI;
+
+public class UI_DailyRaceStats {
+}

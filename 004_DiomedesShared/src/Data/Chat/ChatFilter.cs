@@ -1,0 +1,27 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+namespace Diomedes.Shared.Data.Chat;
+
+public class ChatFilter
+{
+    private List<CompiledFilter> _regex;
+
+    public ChatFilter(IEnumerable<string> words)
+    {
+        _regex = words.Select(it => new CompiledFilter(
+            new Regex($"\\b{it.ToLowerInvariant()}\\b"), // match at full words
+            new string('*', it.Length))).ToList();
+    }
+
+    public string Filter(string input)
+    {
+        foreach (var (Regex, Replacement) in _regex)
+            input = Regex.Replace(input, Replacement);
+        return input;
+    }
+
+    private record struct CompiledFilter(Regex Regex, string Replacement);
+}
