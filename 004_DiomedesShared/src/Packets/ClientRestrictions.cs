@@ -1,5 +1,7 @@
+using Athena;
 using Serilog;
 using System;
+using System.Text;
 
 namespace Diomedes.Shared.Packets;
 
@@ -20,6 +22,31 @@ public partial class ActiveClientRestriction
     public bool IsPermanent() => string.IsNullOrEmpty(LiftedAt);
 
     public DateTime AsDateTime() => DateTime.Parse(LiftedAt);
+
+    public static ActiveClientRestriction AthenaReadFrom(BinaryReader reader)
+    {
+        string liftedAt;
+        {
+            var length = reader.ReadInt32();
+
+            if (length >= 256)
+                throw new AthenaSerializationException($"LiftedAt has a length of {length} exceeding the max 255");
+
+            liftedAt = new string(Encoding.Unicode.GetChars(reader.ReadBytes(length)));
+        }
+
+        return new ActiveClientRestriction
+        {
+            LiftedAt = liftedAt
+        };
+    }
+
+    public void AthenaWriteTo(BinaryWriter writer)
+    {
+        var liftedAtBytes = Encoding.Unicode.GetBytes(LiftedAt);
+        writer.Write(liftedAtBytes.Length);
+        writer.Write(liftedAtBytes);
+    }
 }
 
 [Athena.PacketSerializable]
@@ -42,4 +69,32 @@ public partial class ClientRestrictions
 
     public bool IsClean()
         => Access is null && Text is null && Voice is null && Competitive is null;
+
+    public static ClientRestrictions AthenaReadFrom(BinaryReader reader)
+    {
+        return new ClientRestrictions
+        {
+            Access = ReadRestriction(reader),
+            Text = ReadRestriction(reader),
+            Voice = ReadRestriction(reader),
+            Competitive = ReadRestriction(reader)
+        };
+    }
+
+    public void AthenaWriteTo(BinaryWriter writer)
+    {
+        WriteRestriction(writer, Access);
+        WriteRestriction(writer, Text);
+        WriteRestriction(writer, Voice);
+        WriteRestriction(writer, Competitive);
+    }
+
+    private static ActiveClientRestriction? ReadRestriction(BinaryReader reader)
+        => reader.ReadBoolean() ? ActiveClientRestriction.AthenaReadFrom(reader) : null;
+
+    private static void WriteRestriction(BinaryWriter writer, ActiveClientRestriction? restriction)
+    {
+        writer.Write(restriction is not null);
+        restriction?.AthenaWriteTo(writer);
+    }
 }

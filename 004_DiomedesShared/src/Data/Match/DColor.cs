@@ -32,4 +32,25 @@ public partial class DColor
     {
         return $"#{Red:X2}{Green:X2}{Blue:X2}";
     }
+
+    public static DColor AthenaReadFrom(BinaryReader reader)
+    {
+        var red = reader.ReadByte();
+        var green = reader.ReadByte();
+        var blue = reader.ReadByte();
+
+        return new DColor
+        {
+            Red = red,
+            Green = green,
+            Blue = blue
+        };
+    }
+
+    public void AthenaWriteTo(BinaryWriter writer)
+    {
+        writer.Write(Red);
+        writer.Write(Green);
+        writer.Write(Blue);
+    }
 }

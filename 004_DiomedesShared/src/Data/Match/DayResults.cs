@@ -25,4 +25,22 @@ public partial class DayResults
             return true;
         return false;
     }
+
+    public static DayResults AthenaReadFrom(BinaryReader reader)
+    {
+        var quota = reader.ReadByte();
+        var day = reader.ReadByte();
+
+        return new DayResults
+        {
+            Quota = quota,
+            Day = day
+        };
+    }
+
+    public void AthenaWriteTo(BinaryWriter writer)
+    {
+        writer.Write(Quota);
+        writer.Write(Day);
+    }
 }

@@ -18,4 +18,13 @@ public partial class BingoGameSettings : IGameSettings
 
         return sb.ToString();
     }
+
+    public static BingoGameSettings AthenaReadFrom(BinaryReader reader)
+    {
+        return new BingoGameSettings();
+    }
+
+    public void AthenaWriteTo(BinaryWriter writer)
+    {
+    }
 }

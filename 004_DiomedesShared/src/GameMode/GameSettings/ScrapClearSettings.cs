@@ -27,4 +27,25 @@ public partial class ScrapClearSettings : IGameSettings
 
         return sb.ToString();
     }
+
+    public static ScrapClearSettings AthenaReadFrom(BinaryReader reader)
+    {
+        var excludeCertainWeapons = reader.ReadBoolean();
+        var autoSell = reader.ReadBoolean();
+        var allowSellingDeadPlayers = reader.ReadBoolean();
+
+        return new ScrapClearSettings
+        {
+            ExcludeCertainWeapons = excludeCertainWeapons,
+            AutoSell = autoSell,
+            AllowSellingDeadPlayers = allowSellingDeadPlayers
+        };
+    }
+
+    public void AthenaWriteTo(BinaryWriter writer)
+    {
+        writer.Write(ExcludeCertainWeapons);
+        writer.Write(AutoSell);
+        writer.Write(AllowSellingDeadPlayers);
+    }
 }

@@ -1,0 +1,8 @@
+namespace Diomedes.Shared.Data.Chat;
+
+public enum ChatTarget : byte
+{
+    Match,
+    Crew,
+    Global
+}

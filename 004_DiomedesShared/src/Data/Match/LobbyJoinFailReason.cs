@@ -1,0 +1,7 @@
+namespace Diomedes.Shared.Data.Match;
+
+public enum LobbyJoinFailReason : byte
+{
+    NOT_FOUND,
+    TIMEOUT
+}

@@ -1,0 +1,8 @@
+namespace Diomedes.Shared.Data.Match;
+
+public enum MatchState : byte
+{
+    Lobby,
+    PreMatch,
+    InGame
+}

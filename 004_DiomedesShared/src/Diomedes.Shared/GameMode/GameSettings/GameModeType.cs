@@ -1,0 +1,8 @@
+namespace Diomedes.Shared.GameMode.GameSettings;
+
+public enum GameModeType : byte
+{
+    Knockout,
+    Race,
+    Bingo
+}

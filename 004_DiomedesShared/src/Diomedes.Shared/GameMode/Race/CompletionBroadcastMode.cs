@@ -1,0 +1,8 @@
+namespace Diomedes.Shared.GameMode.Race;
+
+public enum CompletionBroadcastMode : byte
+{
+    Everytime,
+    CrewNewHighest,
+    MatchNewHighest
+}

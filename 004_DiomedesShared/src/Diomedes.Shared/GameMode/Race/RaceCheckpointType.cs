@@ -1,0 +1,8 @@
+namespace Diomedes.Shared.GameMode.Race;
+
+public enum RaceCheckpointType : byte
+{
+    Day,
+    Quota,
+    Game
+}

@@ -1,0 +1,6 @@
+namespace Diomedes.Shared.Data;
+
+public interface IWeighted
+{
+    int Weight { get; }
+}
