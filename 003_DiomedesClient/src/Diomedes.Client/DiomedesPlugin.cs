@@ -5,7 +5,6 @@ using Dawn;
 using Dawn.Utils;
 using Diomedes.Client.Networking;
 using Diomedes.Client.Networking.Discord;
-using Diomedes.Client.Extensions;
 using Diomedes.Client.GameMode.Bingo;
 using Diomedes.Client.Match;
 using Diomedes.Client.Providers;
@@ -19,7 +18,6 @@ using Serilog;
 using Serilog.Events;
 using Serilog.Exceptions;
 using Serilog.Formatting.Json;
-using Serilog.Sinks.BepInEx.Themes;
 
 using System;
 using System.Collections.Generic;
@@ -55,6 +53,20 @@ public partial class DiomedesPlugin : BaseUnityPlugin
     internal static ClientMatch? CurrentMatch => NetworkManager.CurrentMatch;
 
     internal static string ConductorAddress { get; private set; } = null!;
+
+    private void Awake()
+    {
+        RootInstancePath = Path.Combine(Paths.BepInExRootPath, "Diomedes");
+        SetupLogging();
+        ConsoleLogListenerPatch.Init();
+        SetupNetworkManager();
+        SetupSaveManager();
+        SetupPatches();
+        SetupBalanceAdjustments();
+        SetupAPI();
+        SetupAssets();
+        BingoHandler.Setup();
+    }
 
     [MemberNotNullWhen(true, nameof(CurrentMatch))]
     public static bool IsInMatch() {
@@ -185,7 +197,7 @@ public partial class DiomedesPlugin : BaseUnityPlugin
             AuthStorage = authStorage,
         };
 
-        ConductorAddress = "wss://conductor.matchhost.example/client";
+        ConductorAddress = Config.Bind("Networking", "Conductor Address", "wss://conductor.matchhost.example/client", "The address of the Diomedes conductor server.").Value;
 
         var discordAuthentication = true;
         if (discordAuthentication) {

@@ -5,12 +5,9 @@ using GameNetcodeStuff;
 using HarmonyLib;
 using MonoMod.Cil;
 using MonoMod.RuntimeDetour;
-using Object = UnityEngine.Object;
-using On.GameNetcodeStuff;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Utilities;
 using Mono.Cecil.Cil;
 using Diomedes.Client.UI;
 using Diomedes.Shared.GameMode.GameSettings;
@@ -39,7 +36,7 @@ internal static class HUDManagerPatch
         {
             DiomedesPlugin.Hooks.Add(new Hook(
                 AccessTools.DeclaredMethod(typeof(DiomedesPlugin), "SetupBalanceAdjustments"),
-                (Action<Action<DiomedesPlugin>, DiomedesPlugin> orig, DiomedesPlugin self) =>
+                (Action<DiomedesPlugin> orig, DiomedesPlugin self) =>
                 {
                     orig(self);
                     DiomedesPlugin.NetworkManager.OnClientConnect += conn =>

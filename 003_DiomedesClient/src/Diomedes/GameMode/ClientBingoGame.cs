@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Athena;
-using Athena.Logging;
 using Dawn;
 using Dawn.Utils;
 using Diomedes.Client.GameMode.Bingo;

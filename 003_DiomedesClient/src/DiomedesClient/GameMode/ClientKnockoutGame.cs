@@ -31,10 +31,10 @@ public class ClientKnockoutGame : ClientGameMode
 
     public event Action<KnockoutLeaderboard> OnKnockoutLeaderboard = _ => { };
 
-    [GameSettingsRef(GameSettingsType.PregameSettings)]
+    [GameSettingsRef(GameSettingsType.Knockout)]
     public KnockoutGameSettings GameSettings { get; set; } = new();
 
-    [GameSettingsRef(GameSettingsType.DestroyItemsSettings)]
+    [GameSettingsRef(GameSettingsType.ScrapClear)]
     public ScrapClearSettings ScrapClearSettings { get; set; } = new();
 
     private IClientKnockoutGenerator _clientGenerator;
@@ -289,7 +289,7 @@ public class ClientKnockoutGame : ClientGameMode
                     packet.Seed,
                     GameSettings.IncludeDine,
                     GameSettings.SafeQuotas,
-                    GameSettings.Lives
+                    GameSettings.Lives, false, false
                 )
             );
         }
@@ -332,15 +332,15 @@ public class ClientKnockoutGame : ClientGameMode
     {
         base.InitSettings(settings);
 
-        settings.CreateNewSetting("Knockout Settings", IntInputMatchSetting.Create("Lives", GameSettings.Lives, new BoundedRange(1, 10)), this.SetAndRefresh(GameSettings, (gameSettings, value) => gameSettings.Lives = value));
-        settings.CreateNewSetting("Knockout Settings", FloatInputMatchSetting.Create("Safe Percentage", GameSettings.SafePercentage, new BoundedRange(0, 1)), this.SetAndRefresh(GameSettings, (gameSettings, value) => gameSettings.SafePercentage = value));
-        settings.CreateNewSetting("Knockout Settings", DropdownMatchSetting.Create("Odd Alive Stratergy", Enum.GetNames(typeof(KnockoutOddStratergy))), this.SetAndRefresh(GameSettings, (gameSettings, value) => gameSettings.OddStratergy = (KnockoutOddStratergy)value));
-        settings.CreateNewSetting("Knockout Settings", IntInputMatchSetting.Create("Safe Quotas", GameSettings.SafeQuotas, new BoundedRange(0, 3)), this.SetAndRefresh(GameSettings, (gameSettings, value) => gameSettings.SafeQuotas = value));
-        settings.CreateNewSetting("Knockout Settings", ToggleMatchSetting.Create("Generate Locally", GameSettings.GenerateLocally), this.SetAndRefresh(GameSettings, (gameSettings, value) => gameSettings.GenerateLocally = value));
+        settings.CreateNewSetting("Knockout Settings", IntInputMatchSetting.Create("Lives", GameSettings.Lives, new BoundedRange(1, 10)), this.SetAndRefresh(GameSettings, (KnockoutGameSettings gameSettings, int value) => gameSettings.Lives = value));
+        settings.CreateNewSetting("Knockout Settings", FloatInputMatchSetting.Create("Safe Percentage", GameSettings.SafePercentage, new BoundedRange(0, 1)), this.SetAndRefresh(GameSettings, (KnockoutGameSettings gameSettings, float value) => gameSettings.SafePercentage = value));
+        settings.CreateNewSetting("Knockout Settings", DropdownMatchSetting.Create("Odd Alive Stratergy", Enum.GetNames(typeof(KnockoutOddStratergy))), this.SetAndRefresh(GameSettings, (KnockoutGameSettings gameSettings, int value) => gameSettings.OddStratergy = (KnockoutOddStratergy)value));
+        settings.CreateNewSetting("Knockout Settings", IntInputMatchSetting.Create("Safe Quotas", GameSettings.SafeQuotas, new BoundedRange(0, 3)), this.SetAndRefresh(GameSettings, (KnockoutGameSettings gameSettings, int value) => gameSettings.SafeQuotas = value));
+        settings.CreateNewSetting("Knockout Settings", ToggleMatchSetting.Create("Generate Locally", GameSettings.GenerateLocally), this.SetAndRefresh(GameSettings, (KnockoutGameSettings gameSettings, bool value) => gameSettings.GenerateLocally = value));
 
-        settings.CreateNewSetting("ScrapClear Settings", ToggleMatchSetting.Create("Include Dine in Moon Pool", GameSettings.IncludeDine), this.SetAndRefresh(GameSettings, (scrapClearSettings, value) => scrapClearSettings.IncludeDine = value));
-		settings.CreateNewSetting("ScrapClear Settings", ToggleMatchSetting.Create("Exclude Weapons from Scrap Clear", ScrapClearSettings.ExcludeCertainWeapons), this.SetAndRefresh(ScrapClearSettings, (scrapClearSettings, value) => scrapClearSettings.ExcludeCertainWeapons = value));
-		settings.CreateNewSetting("ScrapClear Settings", ToggleMatchSetting.Create("Auto Sell Items", ScrapClearSettings.AutoSell), this.SetAndRefresh(ScrapClearSettings, (scrapClearSettings, value) => scrapClearSettings.AutoSell = value));
+        settings.CreateNewSetting("ScrapClear Settings", ToggleMatchSetting.Create("Include Dine in Moon Pool", GameSettings.IncludeDine), this.SetAndRefresh(GameSettings, (KnockoutGameSettings scrapClearSettings, bool value) => scrapClearSettings.IncludeDine = value));
+		settings.CreateNewSetting("ScrapClear Settings", ToggleMatchSetting.Create("Exclude Weapons from Scrap Clear", ScrapClearSettings.ExcludeCertainWeapons), this.SetAndRefresh(ScrapClearSettings, (ScrapClearSettings scrapClearSettings, bool value) => scrapClearSettings.ExcludeCertainWeapons = value));
+		settings.CreateNewSetting("ScrapClear Settings", ToggleMatchSetting.Create("Auto Sell Items", ScrapClearSettings.AutoSell), this.SetAndRefresh(ScrapClearSettings, (ScrapClearSettings scrapClearSettings, bool value) => scrapClearSettings.AutoSell = value));
 	}
 
     public override void OnPostQuota()

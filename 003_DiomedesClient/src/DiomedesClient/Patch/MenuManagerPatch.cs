@@ -37,7 +37,7 @@ internal static class MenuManagerPatch {
                 LoginFailReason.IsGuest  => "This server does not allow guest connections",
                 LoginFailReason.Unlisted => "You are not whitelisted",
                 LoginFailReason.DiscordAuthFailed => "Discord authentication failed, try again?",
-                LoginFailReason.SessionTokenInvalid =>
+                LoginFailReason.SessionTokenFailure =>
                     throw new NotImplementedException(
                         "SessionTokenInvalid. Should have been dealt with by the network manager?"),
                 LoginFailReason.InvalidSteamId =>

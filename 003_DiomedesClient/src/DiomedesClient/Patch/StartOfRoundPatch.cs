@@ -2,8 +2,6 @@ using Dawn;
 using Dawn.Internal;
 using Dawn.Utils;
 using Diomedes.Client.GameMode;
-using Diomedes.Client.Story;
-using Diomedes.Client.Story.Cutscene;
 using Diomedes.Shared;
 using Diomedes.Shared.Data;
 using Diomedes.Shared.GameMode.GameSettings;

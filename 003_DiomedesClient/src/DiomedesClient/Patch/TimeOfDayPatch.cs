@@ -1,6 +1,5 @@
 using Dawn;
-using Diomedes.Client.Story;
-using Diomedes.Client.Story.Cutscene;
+using Diomedes.Client.GameMode;
 using Diomedes.Shared;
 using Diomedes.Shared.Data;
 using Diomedes.Shared.GameMode.GameSettings;
@@ -146,7 +145,7 @@ internal static class TimeOfDayPatch {
         orig.Invoke(self);
         if (DiomedesPlugin.CurrentMatch == null) return;
 
-        if (DiomedesPlugin.CurrentMatch.GameMode.CompanySettings.Flags.HasFlag(CompanyFlags.No2Percent))
+        if (DiomedesPlugin.CurrentMatch.GameMode.CompanySettings.Flags.HasFlag(CompanyFlags.AlwaysMaxBuyRate))
             StartOfRound.Instance.companyBuyingRate = 1;
     }
 }

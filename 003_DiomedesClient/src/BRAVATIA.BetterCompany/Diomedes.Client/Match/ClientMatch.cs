@@ -14,7 +14,6 @@ using Serilog;
 using Serilog.Core;
 using Serilog.Events;
 using Unity.Netcode;
-using Object = UnityEngine.Object;
 using Task = System.Threading.Tasks.Task;
 
 namespace Diomedes.Client.Match;
@@ -69,7 +68,7 @@ public class ClientMatch : IPacketHandler, ILogEventEnricher, IDisposable
         _conn = conn;
         conn.Register(Router);
 
-        Logger = DiomedesPlugin.SetupLogging(enrichWith: this);
+        Logger = DiomedesPlugin.SetupLogging(enricher: this);
         Name = matchInfo.Name;
         GameModeType = matchInfo.GameMode;
         GameMode = matchInfo.GameMode switch

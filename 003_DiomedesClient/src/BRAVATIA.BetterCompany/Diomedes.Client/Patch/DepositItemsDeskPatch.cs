@@ -86,7 +86,7 @@ public class DepositItemsDeskPatch
             return;
         }
 
-        if (DiomedesPlugin.CurrentMatch.GameMode.CompanySettings.Flags.HasFlag(CompanyFlags.AllowSellingToCompany))
+        if (DiomedesPlugin.CurrentMatch.GameMode.CompanySettings.Flags.HasFlag(CompanyFlags.CanAttack))
         {
             orig(self);
             return;

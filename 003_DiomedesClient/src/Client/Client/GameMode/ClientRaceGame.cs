@@ -58,7 +58,7 @@ namespace Diomedes.Client.GameMode
                 DiomedesTags.ScrapRemoveExcludeable, Logger);
             var nonWeaponScrap = scrap.Grab(GrabbableObjectFilter.NonExcluded, out var nonWeaponScrapSum,
                 DiomedesTags.ScrapRemoveExcludeable, Logger);
-            var specialScrap = scrap.Grab(GrabbableObjectFilter.Special, out var specialScrapSum, excludeTag: null, logger: Logger);
+            var specialScrap = scrap.Grab(GrabbableObjectFilter.Special, out var specialScrapSum, ExcludeTag: null, logger: Logger);
             Logger.Debug("Total scrap values: {totalScrapValues}", totalScrapValue);
             Logger.Debug("Scrap Values for each filter: {weaponScraps}, {nonWeaponScraps}, {specialScraps}", weaponScrapSum, nonWeaponScrapSum, specialScrapSum);
             int quota = TimeOfDayRefs.Instance.profitQuota;

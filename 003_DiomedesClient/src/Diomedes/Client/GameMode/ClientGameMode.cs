@@ -175,11 +175,11 @@ public abstract class ClientGameMode : IPacketHandler, IGameMode
         #endregion
         #region CompanyMonsterSettings
 
-        settings.CreateNewSetting("Company Settings", ToggleMatchSetting.Create("Can Company Monster Attack?", CompanySettings.Flags.HasFlag(CompanyFlags.AttackingAllowed)),
-            SetAndRefresh<CompanyGameSettings, bool>(CompanySettings, (companySettings, value) => companySettings.Flags = companySettings.Flags.SetFlag(CompanyFlags.AttackingAllowed, value)));
+        settings.CreateNewSetting("Company Settings", ToggleMatchSetting.Create("Can Company Monster Attack?", CompanySettings.Flags.HasFlag(CompanyFlags.CanAttack)),
+            SetAndRefresh<CompanyGameSettings, bool>(CompanySettings, (companySettings, value) => companySettings.Flags = companySettings.Flags.SetFlag(CompanyFlags.CanAttack, value)));
         
-        settings.CreateNewSetting("Company Settings", ToggleMatchSetting.Create("Company Always Max Buy Rate?", CompanySettings.Flags.HasFlag(CompanyFlags.MaxBuyEveryday)),
-            SetAndRefresh<CompanyGameSettings, bool>(CompanySettings, (companySettings, value) => companySettings.Flags = companySettings.Flags.SetFlag(CompanyFlags.MaxBuyEveryday, value)));
+        settings.CreateNewSetting("Company Settings", ToggleMatchSetting.Create("Company Always Max Buy Rate?", CompanySettings.Flags.HasFlag(CompanyFlags.AlwaysMaxBuyRate)),
+            SetAndRefresh<CompanyGameSettings, bool>(CompanySettings, (companySettings, value) => companySettings.Flags = companySettings.Flags.SetFlag(CompanyFlags.AlwaysMaxBuyRate, value)));
         #endregion
     }
 

@@ -4,7 +4,6 @@ using System.Globalization;
 using Dawn;
 using Dawn.Internal;
 using System.Linq;
-using Diomedes.Client.Extensions;
 using Diomedes.Client.Networking;
 using GameNetcodeStuff;
 using Serilog;

@@ -48,20 +48,20 @@ public class UI_HostPrivateMatch : MonoBehaviour {
   }
 
   public void SetKnockout() {
-    _currentGameMode = GameModeType.KNOCKOUT;
+    _currentGameMode = GameModeType.Knockout;
     _knockoutGame.interactable = false;
     _raceGame.interactable = true;
     _bingoGame.interactable = true;
   }
 
   public void SetRace() {
-    _currentGameMode = GameModeType.RACE;
+    _currentGameMode = GameModeType.Race;
     _knockoutGame.interactable = true;
     _raceGame.interactable = false;
     _bingoGame.interactable = true;
   }
   public void SetBingo() {
-    _currentGameMode = GameModeType.BINGO;
+    _currentGameMode = GameModeType.Bingo;
     _knockoutGame.interactable = true;
     _raceGame.interactable = true;
     _bingoGame.interactable = false;

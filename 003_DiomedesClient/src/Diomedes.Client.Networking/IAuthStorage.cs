@@ -1,0 +1,8 @@
+namespace Diomedes.Client.Networking;
+
+public interface IAuthStorage
+{
+    bool TryGetSessionToken(out string? token);
+    void SaveSessionToken(string token);
+    void ClearSessionToken();
+}

@@ -1,0 +1,8 @@
+namespace Diomedes.Client.GameMode.Bingo;
+
+public enum ChallengeDifficulty
+{
+    Easy,
+    Medium,
+    Hard
+}

@@ -1,0 +1,6 @@
+namespace Diomedes.Client;
+
+public static class PluginInfo
+{
+    public const string PluginVersion = "0.9.1";
+}
