@@ -386,10 +386,10 @@ public class DiomedesNetworkManager : IPacketHandler
 
             CurrentState = State.Connected;
             
-            GameNetworkManager.Instance.StartCoroutine(ClientUpdateInterval(_conn, intervalMs));
 #pragma warning disable CS4014
             _conn.Register(Router);
 #pragma warning restore CS4014
+            GameNetworkManager.Instance.StartCoroutine(ClientUpdateInterval(_conn, intervalMs));
 
             _logger.Information("Waiting for server info bwaaa");
             await _infoTCS.Task; // wait untill we get the server data.
