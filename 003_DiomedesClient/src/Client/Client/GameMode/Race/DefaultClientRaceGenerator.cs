@@ -43,11 +43,11 @@ namespace Diomedes.Client.GameMode.Race
 
         private NamespacedKey GetTagForQuota(int quota)
         {
-            if (quota <= _settings.TargetQuota / 3)
+            if (quota * 3 < _settings.TargetQuota)
             {
                 return DiomedesTags.Earlygame;
             }
-            if (quota <= _settings.TargetQuota / 3 * 2)
+            if (quota * 3 < _settings.TargetQuota * 2)
             {
                 return DiomedesTags.Midgame;
             }

@@ -1,0 +1,101 @@
+using Dawn;
+using Diomedes.Client;
+using Diomedes.Shared.Data.Settings;
+using Diomedes.Tests.Game;
+using GameHost;
+using Object = UnityEngine.Object;
+
+namespace Diomedes.Tests;
+
+[Collection(GameCollection.Name)]
+public class RaceRulesTests(GameFixture game)
+{
+    [Theory]
+    [InlineData(1)]
+    [InlineData(3)]
+    [InlineData(5)]
+    public void EachQuotaHasThreeDifferentMoonsOfTheTierOfItsThirdOfTheRace(int target)
+    {
+        var tiers = new[] { DiomedesTags.Earlygame, DiomedesTags.Midgame, DiomedesTags.Lategame };
+        var expected = new[] { new int[] { 0 }, [0, 1, 2], [0, 0, 1, 1, 2] }[target / 2];
+        foreach (var seed in Enumerable.Range(1, 20))
+        {
+            var quotas = RaceMatch.Generate(seed, target: target).Quotas;
+            Assert.Equal(expected.Length, quotas.Count);
+            foreach (var (quota, tier) in quotas.Zip(expected))
+            {
+                Assert.Equal(3, quota.Days.Select(day => day.MoonKey).Distinct().Count());
+                Assert.All(quota.Days, day => Assert.True(Moon(day.MoonKey.Key).HasTag(tiers[tier])));
+            }
+        }
+    }
+
+    [Fact]
+    public void DineOnlyWhenIncludedNeverGordionOrExcludedMoonsDuplicatesOnlyWhenAllowed()
+    {
+        IEnumerable<string[]> Quotas(bool dine, bool duplicates) => Enumerable.Range(1, 60)
+            .SelectMany(seed => RaceMatch.Generate(seed, dine, 3, duplicates).Quotas)
+            .Select(quota => quota.Days.Select(day => day.MoonKey.Key).ToArray());
+
+        var plain = Quotas(false, false).SelectMany(days => days).ToHashSet();
+        var withDine = Quotas(true, false).SelectMany(days => days).ToHashSet();
+        Assert.DoesNotContain("dine", plain);
+        Assert.Contains("dine", withDine);
+        Assert.All(plain.Concat(withDine), moon => Assert.False(moon == "gordion" || Moon(moon).HasTag(DiomedesTags.MoonGenExclude)));
+        Assert.Contains(Quotas(false, true), days => days.Distinct().Count() < 3);
+    }
+
+    [Fact]
+    public void TheSameSeedGivesTheSameSchedule()
+    {
+        string Schedule(int seed) => string.Join(",", RaceMatch.Generate(seed).Quotas.SelectMany(q => q.Days).Select(d => $"{d.MoonKey.Key}:{d.Seed}"));
+
+        Assert.Equal(Schedule(11), Schedule(11));
+        Assert.NotEqual(Schedule(11), Schedule(12));
+    }
+
+    [Fact]
+    public void TheQuotaFollowsTheFormulaAndOvertimeIsPaidOnlyWhenAllowed()
+    {
+        using var race = new RaceMatch(game);
+        race.Game.GameSettings.Formula = new QuotaFormula { Starting = 250, LinearIncrease = 75 };
+
+        Assert.Equal([250, 325, 400], Enumerable.Range(0, 3).Select(q => ((QuotaRequirement.SetQuota)race.Game.DetermineQuota(q)).Requirement));
+        Assert.Equal(0, race.Game.TransformOvertime(90));
+        race.Game.MainSettings.AllowOvertime = true;
+        Assert.Equal(90, race.Game.TransformOvertime(90));
+    }
+
+    [Fact]
+    public void AutoSellSellsNonWeaponsThenSpecialItemsThenWeaponsUpToTheQuotaAndPaysJustTheQuota()
+    {
+        using var race = new RaceMatch(game);
+        race.Start();
+        StartOfRound.Instance.ChangeLevel(3);
+        TimeOfDay.Instance.profitQuota = 100;
+
+        Sell(race, ("Shotgun", 80, false), ("Gold bar", 150, true));
+        Sell(race, ("Gold bar", 60, true), ("Shovel", 50, true), ("Shotgun", 80, false));
+        Sell(race, ("Gold bar", 60, true), ("Shovel", 10, false), ("Shotgun", 80, true));
+        var from = game.Mark();
+        Sell(race, ("Gold bar", 60, false), ("Shotgun", 30, false));
+        Assert.True(game.Printed("[HUD tip] Auto Sell: Did not detect enough scrap to sell", from, 1));
+    }
+
+    private static void Sell(RaceMatch race, params (string name, int value, bool sold)[] items)
+    {
+        var terminal = Object.FindObjectOfType<Terminal>();
+        terminal.groupCredits = 5;
+        var spawned = items.Select(item => RaceMatch.Scrap(item.name, item.value)).ToArray();
+        race.Game.OnDayStart();
+        Host.RunUntil(() => spawned.Count(s => s == null) == items.Count(item => item.sold), 1);
+
+        Assert.Equal(items.Select(item => item.sold), spawned.Select(s => s == null));
+        Assert.Equal(items.Any(item => item.sold) ? 100 : 5, terminal.groupCredits);
+        foreach (var left in spawned.Where(s => s != null))
+            Object.Destroy(left.gameObject);
+        Assert.True(Host.RunUntil(() => spawned.All(s => s == null), 1));
+    }
+
+    private static DawnMoonInfo Moon(string key) => LethalContent.Moons.Values.Single(moon => moon.Key.Key == key);
+}
