@@ -36,12 +36,12 @@ public class DepositItemsDeskPatch
                 break;
         }
 
-        if (settings is { AllowSellingDeadPlayers: true })
+        if (settings is { AllowSellingDeadPlayers: false })
         {
             foreach (var item in objectsSold)
             {
                 if (item == null) continue;
-                if (item.GetComponent<DeadBodyInfo>() != null) continue;
+                if (item.GetComponent<DeadBodyInfo>() == null) continue;
                 item.SetScrapValue(0);
             }
         }
@@ -66,12 +66,12 @@ public class DepositItemsDeskPatch
                 settings = knockout.ScrapClearSettings;
                 break;
         }
-        if (settings is { AllowSellingDeadPlayers: true })
+        if (settings is { AllowSellingDeadPlayers: false })
         {
             foreach (var item in self.itemsOnCounter)
             {
                 if (item == null) continue;
-                if (item.GetComponent<DeadBodyInfo>() != null) continue;
+                if (item.GetComponent<DeadBodyInfo>() == null) continue;
                 item.SetScrapValue(0);
             }
         }
