@@ -21,7 +21,7 @@ public class StartTests(GameFixture game)
         Assert.True(Directory.EnumerateFiles(Path.Combine(Paths.BepInExRootPath, "Diomedes"), "full*.log").Any());
         Assert.StartsWith(game.GameRoot, DiomedesPlugin.RootInstancePath);
 
-        Assert.Equal(41, DiomedesContent.Challenges.Count);
+        Assert.Equal(41, DiomedesContent.Challenges.Values.Count(it => it.Key.Namespace == "diomedes"));
         Assert.NotNull(DiomedesClientAPI.currentKnockoutGenerator);
         Assert.NotNull(DiomedesClientAPI.currentRaceGenerator);
         Assert.All(LethalContent.Moons.Values, moon => Assert.IsType<DiomedesFreeMoonProvider>(moon.DawnPurchaseInfo.Cost));
