@@ -24,13 +24,17 @@ internal static class HUDManagerPatch
         On.HUDManager.DisplayNewDeadline += OnPostQuotaAction;
         On.HUDManager.Awake += AddInGameDiomedesUI;
         On.HUDManager.SubmitChat_performed += CancelOnShift;
+        On.HUDManager.HideHUD += RerevealHUDOnHide;
+        On.HUDManager.AddChatMessage += AllowRepeatMessages;
 
         IL.HUDManager.SubmitChat_performed += AdjustChatChecks;
         // This one does SERVER SIDE checks
         IL.HUDManager.AddPlayerChatMessageServerRpc += RemoveChatMessageLimitFromServer;
         // This one does CLIENT SIDE checks, which can cause chat messages to not work even with the SERVER SIDE check being removed.
         IL.HUDManager.AddPlayerChatMessageClientRpc += AllowGlobalChat;
+        IL.HUDManager.AddPlayerChatMessageClientRpc += AllowDeadToTalkToAliveViceVersa;
         IL.HUDManager.AddChatMessage += EditPlayerNameToCrewColor;
+        IL.HUDManager.AddChatMessage += AllowMoreMessageHistory;
         
         try
         {
