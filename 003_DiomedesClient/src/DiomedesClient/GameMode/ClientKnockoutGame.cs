@@ -39,7 +39,10 @@ public class ClientKnockoutGame : ClientGameMode
 
     private IClientKnockoutGenerator _clientGenerator;
 
-    public ClientKnockoutGame(ClientMatch match) : base(match) { }
+    public ClientKnockoutGame(ClientMatch match) : base(match)
+    {
+        On.TimeOfDay.Awake += OnTimeOfDayAwake;
+    }
 
     public override string Name => "Knockout";
 
@@ -75,7 +78,7 @@ public class ClientKnockoutGame : ClientGameMode
         QuotaData = quotaData;
 
         // time to init the day
-        OnInitDay(0, 1);
+        OnInitDay(0, 0);
     }
 
     [AthenaPacketHandler]
@@ -357,8 +360,6 @@ public class ClientKnockoutGame : ClientGameMode
         AliveCrews = Match.AllValidCrews().Count();
         QuotaData = null;
         Lives = GameSettings.Lives;
-
-        On.TimeOfDay.Awake += OnTimeOfDayAwake;
     }
 
     private void OnTimeOfDayAwake(On.TimeOfDay.orig_Awake orig, TimeOfDay self)
