@@ -201,6 +201,8 @@ public class ClientBingoGame : ClientGameMode
     {
         base.UnregisterNetworkHandlers(conn);
         conn.Unregister(Router);
+        foreach (BingoChallenge challenge in RealBoard ?? new BingoChallenge[0, 0])
+            challenge.Cleanup();
     }
 
     #endregion
