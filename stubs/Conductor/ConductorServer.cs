@@ -120,6 +120,9 @@ public sealed class ConductorServer(ConductorOptions? options = null) : IAsyncDi
     public string Url => $"ws://127.0.0.1:{Port}/client";
     public Action<string> Log { get; set; } = Console.WriteLine;
 
+    /// <summary>When true for a received packet, the packet is kept but not handled (a server that does not answer it).</summary>
+    public Func<ConductorClient, AthenaPacket, bool> Ignore { get; set; } = (_, _) => false;
+
     /// <summary>Raised after a received packet was handled.</summary>
     public event Action<ConductorClient, AthenaPacket> PacketReceived = delegate { };
 
@@ -270,7 +273,8 @@ public sealed class ConductorServer(ConductorOptions? options = null) : IAsyncDi
             client.Add(packet);
             try
             {
-                Handle(client, packet);
+                if (!Ignore(client, packet))
+                    Handle(client, packet);
             }
             catch (Exception e)
             {
