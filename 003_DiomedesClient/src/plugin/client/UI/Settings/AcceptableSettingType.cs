@@ -13,15 +13,19 @@ public abstract class AcceptableSettingType<T>(string name, T value) {
   public T Value { get; private set; } = value;
 
   /// <summary>
-  /// Sets the value (kept within what the setting accepts), shows it and calls the change callback.
+  /// Sets the value, shows it and calls the change callback; a value the setting does not accept is refused (the shown value stays).
   /// </summary>
   public void EditValue(T value) {
-    Value = Constrain(value);
+    if(!Accepts(value)) {
+      _refresh();
+      return;
+    }
+    Value = value;
     _refresh();
     _onChange(Value);
   }
 
-  protected virtual T Constrain(T value) => value;
+  protected virtual bool Accepts(T value) => true;
 
   protected void Refresh() => _refresh();
 

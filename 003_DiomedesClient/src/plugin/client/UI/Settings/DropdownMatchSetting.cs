@@ -6,7 +6,7 @@ namespace Diomedes.Client.UI.Settings;
 public class DropdownMatchSetting(string name, string[] options) : AcceptableSettingType<int>(name, 0) {
   public static DropdownMatchSetting Create(string name, string[] options) => new(name, options);
 
-  protected override int Constrain(int value) => Math.Clamp(value, 0, options.Length - 1);
+  protected override bool Accepts(int value) => value >= 0 && value < options.Length;
 
   protected override Action CreateControl(UI_MatchSettings settings) {
     var text = settings.CreateButton(() => {

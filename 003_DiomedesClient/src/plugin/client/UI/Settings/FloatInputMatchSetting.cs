@@ -7,7 +7,7 @@ namespace Diomedes.Client.UI.Settings;
 public class FloatInputMatchSetting(string name, float value, BoundedRange range) : AcceptableSettingType<float>(name, value) {
   public static FloatInputMatchSetting Create(string name, float value, BoundedRange range) => new(name, value, range);
 
-  protected override float Constrain(float value) => Math.Clamp(value, range.Min, range.Max);
+  protected override bool Accepts(float value) => value >= range.Min && value <= range.Max;
 
   protected override Action CreateControl(UI_MatchSettings settings) {
     var input = settings.CreateInput();

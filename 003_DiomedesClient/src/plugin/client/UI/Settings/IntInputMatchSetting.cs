@@ -6,7 +6,7 @@ namespace Diomedes.Client.UI.Settings;
 public class IntInputMatchSetting(string name, int value, BoundedRange range) : AcceptableSettingType<int>(name, value) {
   public static IntInputMatchSetting Create(string name, int value, BoundedRange range) => new(name, value, range);
 
-  protected override int Constrain(int value) => (int)Math.Clamp(value, (double)range.Min, range.Max);
+  protected override bool Accepts(int value) => value >= range.Min && value <= range.Max;
 
   protected override Action CreateControl(UI_MatchSettings settings) {
     var input = settings.CreateInput();
