@@ -63,6 +63,13 @@ public class UI_ChatBox : MonoBehaviour {
     _inputField.richText = false;
   }
 
+  // The channels outlive the lobby screen: a destroyed chat box would throw on their messages before a new box got them.
+  private void OnDestroy() {
+    if(_currentChannel != null) {
+      _currentChannel.OnNewMessage -= OnNewMessage;
+    }
+  }
+
   private void Update() {
     //Focus the text box when the '/' key was pressed
     if(Keyboard.current.slashKey.wasPressedThisFrame) {
