@@ -201,9 +201,14 @@ public class PrivateMatchTests(GameFixture game)
             Assert.DoesNotContain(Me(game).Received.Skip(from).OfType<ChatRequestPacket>(), it => it.Request.Message.Contains("kick"));
 
             Server(new PlayerLeftPacket { UUID = Carol.UUID }); // the player's crew is the player alone again
+            Keyboard.current.Press(Key.Tab); // back to the match channel
             Start();
             Server(Chat("Bob", "good luck"));
             Assert.True(game.Printed("[Chat] good luck", printed));
+            GameNetworkManager.Instance.Disconnect(); // back to the menu, where the lobby shows again
+            Click("Portal");
+            Server(Chat("Bob", "gg"));
+            Assert.True(Until(() => Texts("ChatMessage(Clone)").Contains("<color=#3CB44B>Bob</color>: <noparse>gg</noparse>")));
         }
         finally
         {
