@@ -18,7 +18,7 @@ public class SharedRulesTests
     {
         var filter = new ChatFilter(["heck"]);
 
-        Assert.Equal("what the **** is heckling, ****?", filter.Filter("what the heck is heckling, heck?"));
+        Assert.Equal("what the **** is heckling, ****?", filter.Filter("what the heck is heckling, HECK?"));
     }
 
     [Fact]
