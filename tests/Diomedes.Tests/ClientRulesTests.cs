@@ -12,9 +12,8 @@ using Diomedes.Client.Saves;
 using Diomedes.Shared;
 using Diomedes.Shared.GameMode.GameSettings;
 using Diomedes.Tests.Game;
-using GameHost;
 using UnityEngine;
-using static Diomedes.Tests.Game.SaveAndRulesTests;
+using static Diomedes.Tests.Game.MatchSetup;
 
 namespace Diomedes.Tests;
 
@@ -81,7 +80,8 @@ public class ClientRulesTests(GameFixture game)
         Hook((On.DepositItemsDesk.orig_SellAndDisplayItemProfits)((_, _, credits) => calls += credits), null, 0, 1000);
         Assert.Equal(1004, calls); // outside a match the game is left as it is
 
-        var race = (ClientRaceGame)HostMatch(GameModeType.Race, startGame: true).GameMode;
+        Host(GameModeType.Race);
+        var race = (ClientRaceGame)HostGameLobby().GameMode;
         try
         {
             var desk = UnityEngine.Object.FindObjectOfType<DepositItemsDesk>();
@@ -135,7 +135,7 @@ public class ClientRulesTests(GameFixture game)
     {
         string Reasons(MatchLeverState state) => string.Join(", ", new IMatchLeverPredicate[] { new StartingSoonLeverPredicate(), new KnockoutLeverPredicate() }
             .Select(it => it.Evaluate(state) is MatchLeverResult.FailResult fail ? fail.Reason : "allowed"));
-        var match = HostMatch(GameModeType.Knockout);
+        var match = Host(GameModeType.Knockout);
         try
         {
             var knockout = (ClientKnockoutGame)match.GameMode;
@@ -145,8 +145,8 @@ public class ClientRulesTests(GameFixture game)
             Assert.Equal("Starting soon, Waiting for other crews", Reasons(MatchLeverState.InShip));
             knockout.QuotaData = new();
             Assert.Equal("Starting soon, allowed", Reasons(MatchLeverState.InShip));
-            game.Conductor.Send(game.Conductor.Find("Tester"), new NewMatchHostPacket { UUID = Guid.NewGuid() });
-            Assert.True(Host.RunUntil(() => !match.IsHost, 5));
+            game.Conductor.Send(Me(game), new NewMatchHostPacket { UUID = Guid.NewGuid() });
+            Assert.True(Until(() => !match.IsHost));
             Assert.Equal("Starting soon, Waiting for the match host", Reasons(MatchLeverState.InShip));
         }
         finally

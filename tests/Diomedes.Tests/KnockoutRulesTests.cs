@@ -3,22 +3,17 @@ using Dawn;
 using Diomedes.Client;
 using Diomedes.Client.API;
 using Diomedes.Client.GameMode;
-using Diomedes.Client.GameMode.StartWhenLeverPulledPredicates;
 using Diomedes.Shared;
 using Diomedes.Shared.Data.User;
 using Diomedes.Shared.GameMode.GameSettings;
 using Diomedes.Shared.GameMode.Knockout;
-using Diomedes.Shared.GameMode.Race;
-using Diomedes.Shared.Packets;
 using Diomedes.Tests.Game;
-using GameHost;
-using UnityEngine.SceneManagement;
 
 namespace Diomedes.Tests;
 
 // The rules run in the booted game: they read its content and the match the player is in (a knockout lobby of their own).
 [Collection(GameCollection.Name)]
-public class KnockoutRulesTests(GameFixture game)
+public class KnockoutRulesTests(GameFixture _)
 {
     [Fact]
     public void TheGeneratorDrawsEarlyMoonsForTheSafeQuotasMidWhileWithinTheLivesLateAfter()
@@ -70,26 +65,6 @@ public class KnockoutRulesTests(GameFixture game)
         });
     }
 
-    [Fact]
-    public void InAKnockoutOnlyTheMatchHostLandsOnceTheQuotaIsThereAndWhileAlive()
-    {
-        InKnockout(false, knockout =>
-        {
-            var lever = new KnockoutLeverPredicate();
-            string? Reason() => (lever.Evaluate(MatchLeverState.InShip) as MatchLeverResult.FailResult)?.Reason;
-
-            Assert.Equal("Eliminated", Reason()); // no lives before the game starts
-            knockout.OnGameStart();
-            Assert.Equal("Waiting for other crews", Reason());
-            knockout.QuotaData = new QuotaInfo { Days = [] };
-            Assert.Null(Reason());
-            game.Conductor.Send(game.Conductor.Find("Tester"), new NewMatchHostPacket { UUID = Guid.NewGuid() });
-            Assert.True(Host.RunUntil(() => !knockout.Match.IsHost, 5));
-            Assert.Equal("Waiting for the match host", Reason());
-            Assert.Same(MatchLeverResult.Allowed, lever.Evaluate(MatchLeverState.NotInShip));
-        });
-    }
-
     private static DawnMoonInfo Moon(string key) => LethalContent.Moons.Values.Single(moon => moon.Key.Key == key);
 
     private static IEnumerable<string> Keys(IEnumerable<DawnMoonInfo> moons) => moons.Select(moon => moon.Key.Key).Order();
@@ -99,22 +74,11 @@ public class KnockoutRulesTests(GameFixture game)
     {
         try
         {
-            DiomedesPlugin.NetworkManager.SendPacket(new CreatePrivateLobbyPacket { GameMode = GameModeType.Knockout });
-            Assert.True(Host.RunUntil(() => DiomedesPlugin.CurrentMatch != null, 5));
-            if (withShip)
-            {
-                DiomedesPlugin.NetworkManager.SendPacket(new StartGamePacket());
-                Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "SampleSceneRelay", 5));
-            }
-            rule((ClientKnockoutGame)DiomedesPlugin.CurrentMatch!.GameMode);
+            var match = MatchSetup.Host(GameModeType.Knockout);
+            if (withShip) MatchSetup.HostGameLobby();
+            rule((ClientKnockoutGame)match.GameMode);
         }
-        finally
-        {
-            if (GameNetworkManager.Instance.isHostingGame)
-                GameNetworkManager.Instance.Disconnect();
-            if (DiomedesPlugin.CurrentMatch != null)
-                DiomedesPlugin.NetworkManager.LeaveMatch();
-        }
+        finally { MatchSetup.Leave(); }
     }
 
     // A connection that hands a packet straight to the handlers registered on it.

@@ -1,8 +1,10 @@
 using Dawn;
 using Diomedes.Client;
+using Diomedes.Client.GameMode;
 using Diomedes.Shared.Data.Settings;
+using Diomedes.Shared.GameMode.GameSettings;
 using Diomedes.Tests.Game;
-using GameHost;
+using UnityEngine;
 using Object = UnityEngine.Object;
 
 namespace Diomedes.Tests;
@@ -20,7 +22,7 @@ public class RaceRulesTests(GameFixture game)
         var expected = new[] { new int[] { 0 }, [0, 1, 2], [0, 0, 1, 1, 2] }[target / 2];
         foreach (var seed in Enumerable.Range(1, 20))
         {
-            var quotas = RaceMatch.Generate(seed, target: target).Quotas;
+            var quotas = RaceTests.Generate(seed, target: target).Quotas;
             Assert.Equal(expected.Length, quotas.Count);
             foreach (var (quota, tier) in quotas.Zip(expected))
             {
@@ -34,7 +36,7 @@ public class RaceRulesTests(GameFixture game)
     public void DineOnlyWhenIncludedNeverGordionOrExcludedMoonsDuplicatesOnlyWhenAllowed()
     {
         IEnumerable<string[]> Quotas(bool dine, bool duplicates) => Enumerable.Range(1, 60)
-            .SelectMany(seed => RaceMatch.Generate(seed, dine, 3, duplicates).Quotas)
+            .SelectMany(seed => RaceTests.Generate(seed, dine, 3, duplicates).Quotas)
             .Select(quota => quota.Days.Select(day => day.MoonKey.Key).ToArray());
 
         var plain = Quotas(false, false).SelectMany(days => days).ToHashSet();
@@ -48,7 +50,7 @@ public class RaceRulesTests(GameFixture game)
     [Fact]
     public void TheSameSeedGivesTheSameSchedule()
     {
-        string Schedule(int seed) => string.Join(",", RaceMatch.Generate(seed).Quotas.SelectMany(q => q.Days).Select(d => $"{d.MoonKey.Key}:{d.Seed}"));
+        string Schedule(int seed) => string.Join(",", RaceTests.Generate(seed).Quotas.SelectMany(q => q.Days).Select(d => $"{d.MoonKey.Key}:{d.Seed}"));
 
         Assert.Equal(Schedule(11), Schedule(11));
         Assert.NotEqual(Schedule(11), Schedule(12));
@@ -57,44 +59,51 @@ public class RaceRulesTests(GameFixture game)
     [Fact]
     public void TheQuotaFollowsTheFormulaAndOvertimeIsPaidOnlyWhenAllowed()
     {
-        using var race = new RaceMatch(game);
-        race.Game.GameSettings.Formula = new QuotaFormula { Starting = 250, LinearIncrease = 75 };
+        try
+        {
+            var race = (ClientRaceGame)MatchSetup.Host(GameModeType.Race).GameMode;
+            race.GameSettings.Formula = new QuotaFormula { Starting = 250, LinearIncrease = 75 };
 
-        Assert.Equal([250, 325, 400], Enumerable.Range(0, 3).Select(q => ((QuotaRequirement.SetQuota)race.Game.DetermineQuota(q)).Requirement));
-        Assert.Equal(0, race.Game.TransformOvertime(90));
-        race.Game.MainSettings.AllowOvertime = true;
-        Assert.Equal(90, race.Game.TransformOvertime(90));
+            Assert.Equal([250, 325, 400], Enumerable.Range(0, 3).Select(q => ((QuotaRequirement.SetQuota)race.DetermineQuota(q)).Requirement));
+            Assert.Equal(0, race.TransformOvertime(90));
+            race.MainSettings.AllowOvertime = true;
+            Assert.Equal(90, race.TransformOvertime(90));
+        }
+        finally { MatchSetup.Leave(); }
     }
 
     [Fact]
     public void AutoSellSellsNonWeaponsThenSpecialItemsThenWeaponsUpToTheQuotaAndPaysJustTheQuota()
     {
-        using var race = new RaceMatch(game);
-        race.Start();
-        StartOfRound.Instance.ChangeLevel(3);
-        TimeOfDay.Instance.profitQuota = 100;
+        try
+        {
+            var race = RaceTests.StartRace();
+            StartOfRound.Instance.ChangeLevel(3);
+            TimeOfDay.Instance.profitQuota = 100;
 
-        Sell(race, ("Shotgun", 80, false), ("Gold bar", 150, true));
-        Sell(race, ("Gold bar", 60, true), ("Shovel", 50, true), ("Shotgun", 80, false));
-        Sell(race, ("Gold bar", 60, true), ("Shovel", 10, false), ("Shotgun", 80, true));
-        var from = game.Mark();
-        Sell(race, ("Gold bar", 60, false), ("Shotgun", 30, false));
-        Assert.True(game.Printed("[HUD tip] Auto Sell: Did not detect enough scrap to sell", from, 1));
+            Sell(race, ("Shotgun", 80, false), ("Gold bar", 150, true));
+            Sell(race, ("Gold bar", 60, true), ("Shovel", 50, true), ("Shotgun", 80, false));
+            Sell(race, ("Gold bar", 60, true), ("Shovel", 10, false), ("Shotgun", 80, true));
+            var from = game.Mark();
+            Sell(race, ("Gold bar", 60, false), ("Shotgun", 30, false));
+            Assert.True(game.Printed("[HUD tip] Auto Sell: Did not detect enough scrap to sell", from, 1));
+        }
+        finally { MatchSetup.Leave(); }
     }
 
-    private static void Sell(RaceMatch race, params (string name, int value, bool sold)[] items)
+    private static void Sell(ClientRaceGame race, params (string name, int value, bool sold)[] items)
     {
         var terminal = Object.FindObjectOfType<Terminal>();
         terminal.groupCredits = 5;
-        var spawned = items.Select(item => RaceMatch.Scrap(item.name, item.value)).ToArray();
-        race.Game.OnDayStart();
-        Host.RunUntil(() => spawned.Count(s => s == null) == items.Count(item => item.sold), 1);
+        var spawned = items.Select(item => RaceTests.Scrap(item.name, item.value)).ToArray();
+        race.OnDayStart();
+        EngineLoop.RunUntil(() => spawned.Count(s => s == null) == items.Count(item => item.sold), 1);
 
         Assert.Equal(items.Select(item => item.sold), spawned.Select(s => s == null));
         Assert.Equal(items.Any(item => item.sold) ? 100 : 5, terminal.groupCredits);
         foreach (var left in spawned.Where(s => s != null))
             Object.Destroy(left.gameObject);
-        Assert.True(Host.RunUntil(() => spawned.All(s => s == null), 1));
+        Assert.True(EngineLoop.RunUntil(() => spawned.All(s => s == null), 1));
     }
 
     private static DawnMoonInfo Moon(string key) => LethalContent.Moons.Values.Single(moon => moon.Key.Key == key);

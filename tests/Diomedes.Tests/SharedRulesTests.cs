@@ -1,4 +1,3 @@
-using System.Text;
 using Diomedes.Shared;
 using Diomedes.Shared.Data;
 using Diomedes.Shared.Data.Chat;

@@ -7,7 +7,6 @@ using Diomedes.Client.UI;
 using Diomedes.Client.UI.Settings;
 using Diomedes.Client.Util.Extensions;
 using Diomedes.Shared;
-using Diomedes.Shared.Data;
 using Diomedes.Shared.Data.Chat;
 using Diomedes.Shared.Data.Match;
 using Diomedes.Shared.Data.User;
@@ -25,13 +24,11 @@ namespace Diomedes.Tests.Game;
 [Collection(GameCollection.Name)]
 public class PrivateMatchTests(GameFixture game)
 {
-    private static readonly UserInfo Bob = new() { Username = "Bob", UUID = Guid.NewGuid(), DiscordID = "" };
     private static readonly UserInfo Carol = new() { Username = "Carol", UUID = Guid.NewGuid(), DiscordID = "" };
     private static UserInfo Tester => DiomedesPlugin.NetworkManager.LocalUser;
     private int Mark => Me(game).Received.Count;
 
     private void Server(params AthenaPacket[] packets) => Array.ForEach(packets, it => game.Conductor.Send(Me(game), it));
-    private static bool Until(Func<bool> done, float seconds = 5) => GameHost.Host.RunUntil(done, seconds);
 
     private static void Shows(string name, params string[] texts)
     {
@@ -51,8 +48,8 @@ public class PrivateMatchTests(GameFixture game)
     // The server's news of Bob joining in a new crew (Crew 2) and Carol in the player's.
     private void BobAndCarolJoin()
     {
-        Server(new NewCrewPacket { CrewInfo = new CrewInfo { ID = 1, Name = "Crew 2", CaptainUUID = Bob.UUID, Color = DColor.FromHexCode("#3cb44b") } },
-            new PlayerJoinedPacket { UserInfo = Bob, CrewID = 1 }, new PlayerJoinedPacket { UserInfo = Carol, CrewID = 0 });
+        BobJoinsCrew2(game);
+        Server(new PlayerJoinedPacket { UserInfo = Carol, CrewID = 0 });
         Shows("Info", "Race | 3 Players");
     }
 
@@ -322,7 +319,7 @@ public class PrivateMatchTests(GameFixture game)
 
             Server(new SetupCountdownPacket { Seconds = 10 });
             Assert.True(game.Printed("[HUD tip] Starting soon...: Starting in 10 seconds", printed));
-            Assert.True(Until(() => !StartOfRound.Instance.travellingToNewLevel, 10));
+            Assert.True(EngineLoop.RunUntil(() => !StartOfRound.Instance.travellingToNewLevel, 10));
             Server(new StartDayPacket());
             Assert.True(game.Printed("[HUD] Landing on ", printed));
         }

@@ -4,17 +4,12 @@ using Diomedes.Client;
 using Diomedes.Client.API;
 using Diomedes.Client.GameMode;
 using Diomedes.Client.GameMode.Bingo;
-using Diomedes.Client.Match;
 using Diomedes.Client.Saves;
-using Diomedes.Client.UI;
 using Diomedes.Client.Util.Extensions;
 using Diomedes.Shared;
-using Diomedes.Shared.Data.Match;
 using Diomedes.Shared.GameMode.GameSettings;
-using Diomedes.Shared.Packets;
-using GameHost;
 using UnityEngine;
-using UnityEngine.SceneManagement;
+using static Diomedes.Tests.Game.MatchSetup;
 using Object = UnityEngine.Object;
 
 namespace Diomedes.Tests.Game;
@@ -26,7 +21,8 @@ public class SaveAndRulesTests(GameFixture game)
     public void AMatchHasItsOwnSaveClearedWhenItStartsAndPrunedAfterLeaving()
     {
         var older = Enumerable.Range(1, 5).Select(DiomedesPlugin.SaveManager.GetOrCreateForMatch).ToList();
-        var match = HostMatch(GameModeType.Race, startGame: true);
+        Host(GameModeType.Race);
+        var match = HostGameLobby();
         var save = match.Save;
         try
         {
@@ -37,7 +33,7 @@ public class SaveAndRulesTests(GameFixture game)
             var files = containers.Select(it => it.FilePath).Append(Path.Combine(Application.persistentDataPath, save.Name)).ToList();
             Assert.All(files, file => Assert.True(File.Exists(file)));
 
-            Assert.True(Host.RunUntil(() => match.CurrentState == MatchState.InGame, 10));
+            InGame();
             Assert.All(files, file => Assert.False(File.Exists(file)));
         }
         finally
@@ -53,25 +49,25 @@ public class SaveAndRulesTests(GameFixture game)
     public void TheShipAndTheCompanyFollowTheMatchRules()
     {
         Assert.True(game.Printed("[Menu] Launching online", 0, 0)); // the launch went straight past its last question
-        var match = HostMatch(GameModeType.Race, startGame: true);
+        Host(GameModeType.Race);
+        var match = HostGameLobby();
         try
         {
             var lever = Object.FindObjectOfType<StartMatchLever>();
             var from = game.Mark();
-            Assert.True(Host.RunUntil(() => !lever.triggerScript.interactable, 5));
+            Assert.True(EngineLoop.RunUntil(() => !lever.triggerScript.interactable, 5));
             lever.LeverAnimation();
             Assert.True(game.Printed("[HUD] [ Starting soon ]", from, 0));
 
             var round = StartOfRound.Instance;
-            Assert.True(Host.RunUntil(() => ((ClientRaceGame)match.GameMode).GameData != null && !round.travellingToNewLevel, 15));
+            InGame();
+            Assert.True(Until(() => ((ClientRaceGame)match.GameMode).GameData != null, 10) && EngineLoop.RunUntil(() => !round.travellingToNewLevel, 10));
             Debug.Log("a vanilla log line");
             Assert.Equal(1f, round.companyBuyingRate);
-            var terminal = Object.FindObjectOfType<Terminal>();
-            terminal.Submit("route company");
-            terminal.Submit("confirm");
-            Assert.True(Host.RunUntil(() => round.currentLevelID == 3 && !round.travellingToNewLevel, 10));
-            lever.LeverAnimation();
-            Assert.True(Host.RunUntil(() => round.shipHasLanded, 10));
+            Terminal("route company");
+            Terminal("confirm");
+            Assert.True(EngineLoop.RunUntil(() => round.currentLevelID == 3 && !round.travellingToNewLevel, 10));
+            Lever(landing: true);
 
             var desk = Object.FindObjectOfType<DepositItemsDesk>();
             desk.Attack();
@@ -93,7 +89,7 @@ public class SaveAndRulesTests(GameFixture game)
     [Fact]
     public void AnotherModsChallengesAndGeneratorsAreUsed()
     {
-        var tester = game.Conductor.Find("Tester")!;
+        var tester = Me(game);
         Assert.Equal(new SimpleUser(tester.User!.UUID, "Tester", ""), DiomedesClientAPI.LocalUserInfo);
         var group = DiomedesClientAPI.DefineBingoChallengeGroup(NamespacedKey<ChallengeGroup>.From("othermod", "ship"), it => it.WithMaxAmount(1));
         var info = DiomedesClientAPI.DefineBingoChallenge(NamespacedKey<ChallengeInfo>.From("othermod", "sell_the_ship"), () => new SellTheShip(), it => it.AddToGroup(group));
@@ -104,47 +100,22 @@ public class SaveAndRulesTests(GameFixture game)
         var defaultRace = DiomedesClientAPI.currentRaceGenerator;
         try
         {
-            var bingo = (ClientBingoGame)HostMatch(GameModeType.Bingo).GameMode;
+            var bingo = (ClientBingoGame)Host(GameModeType.Bingo).GameMode;
             game.Conductor.Send(tester, new GenerateDataRequestPacket { Seed = seed });
-            Assert.True(Host.RunUntil(() => bingo.RealBoard?.Cast<BingoChallenge>().OfType<SellTheShip>().Any() == true, 10));
+            Assert.True(Until(() => bingo.RealBoard?.Cast<BingoChallenge>().OfType<SellTheShip>().Any() == true, 10));
             Leave();
 
             DiomedesClientAPI.ReigsterRaceGenerator(NamespacedKey<IClientRaceGenerator>.From("othermod", "titan"), settings => new TitanRace(settings));
-            HostMatch(GameModeType.Race);
+            Host(GameModeType.Race);
             var sent = game.Conductor.WaitForAsync<RaceGameDataPacket>((_, it) => it.GameData.Quotas.All(q => q.Days.All(d => d.MoonKey == "titan" && d.Seed == 4242)));
             game.Conductor.Send(tester, new GenerateDataRequestPacket { Seed = 4242 });
-            Assert.True(Host.RunUntil(() => sent.IsCompletedSuccessfully, 10));
+            Assert.True(Until(() => sent.IsCompletedSuccessfully, 10));
         }
         finally
         {
             DiomedesClientAPI.currentRaceGenerator = defaultRace;
             Leave();
         }
-    }
-
-    /// <summary>Hosts a private match as the menu's buttons do, and starts its game (the ship loads) when asked.</summary>
-    internal static ClientMatch HostMatch(GameModeType mode, bool startGame = false)
-    {
-        Object.FindObjectOfType<UI_MenuPortal>()?.BackToDiomedes();
-        var panel = Object.FindObjectOfType<UI_HostPrivateMatch>(true);
-        panel.gameObject.SetActive(true);
-        ((Action)(mode switch { GameModeType.Race => panel.SetRace, GameModeType.Bingo => panel.SetBingo, _ => panel.SetKnockout }))();
-        panel.Confirm();
-        Assert.True(Host.RunUntil(() => DiomedesPlugin.IsInMatch() && Object.FindObjectOfType<UI_MatchLobbyHeader>(), 5));
-        if (startGame)
-        {
-            Object.FindObjectOfType<UI_MatchLobbyHeader>().StartGame();
-            Assert.True(Host.RunUntil(() => StartOfRound.Instance && StartOfRound.Instance.localPlayerController, 10));
-        }
-        return DiomedesPlugin.CurrentMatch!;
-    }
-
-    /// <summary>Leaves the game lobby (back to the main menu) and the match.</summary>
-    internal static void Leave()
-    {
-        if (StartOfRound.Instance) GameNetworkManager.Instance.Disconnect();
-        if (DiomedesPlugin.IsInMatch()) DiomedesPlugin.NetworkManager.LeaveMatch();
-        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 5));
     }
 
     private sealed class SellTheShip : BingoChallenge

@@ -5,7 +5,6 @@ using BepInEx.Bootstrap;
 using Dawn;
 using Diomedes.Client;
 using Diomedes.Client.API;
-using Diomedes.Client.GameMode.Bingo;
 using Diomedes.Client.Providers;
 
 namespace Diomedes.Tests.Game;
