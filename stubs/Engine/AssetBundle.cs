@@ -1,10 +1,9 @@
 // Stand-in for Unity's AssetBundle (not served here): a bundle file is a plain JSON view file,
 //   { "<asset name>": <prefab>, ... }   with   <prefab> = { "name", "active", "components": [{ "type", "fields": { name: value } }], "children": [<prefab>...] }
-// A component "type" is a full or short type name searched in all loaded assemblies ("RectTransform" replaces the Transform).
+// A component "type" is a full or short type name searched in all loaded assemblies.
 // A field (or settable property) whose type is GameObject, Transform or a Component (or an array/List of them) takes a path inside
 // the prefab ("Child/GrandChild", "" = root); a UnityEvent takes persistent calls [{ "target": path, "type"?: component type,
-// "method": name, "argument"?: value }]; Sprite/Texture fields take a name (blank placeholders); other fields take literals
-// (string, number, bool, enum name, colour "#RRGGBB[AA]" or [r,g,b,a], vector [x,y(,z)]).
+// "method": name, "argument"?: value }]; other fields take literals (string, number, bool, enum name, colour "#RRGGBB[AA]" or [r,g,b,a]).
 // Loaded prefabs are templates: not live, no messages, not found by FindObjectsOfType; Instantiate makes live copies.
 using System.Collections;
 using System.Globalization;
@@ -33,25 +32,13 @@ namespace UnityEngine
         }
 
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
-        public Object LoadAsset(string name, Type type)
+        private Object LoadAsset(string name, Type type)
         {
-            if (_destroyed || !(_assets.TryGetValue(name, out var asset) ||
-                                (asset = _assets.FirstOrDefault(a => Path.GetFileNameWithoutExtension(a.Key).Equals(Path.GetFileNameWithoutExtension(name), StringComparison.OrdinalIgnoreCase)).Value) != null))
+            if (!(_assets.TryGetValue(name, out var asset) ||
+                  (asset = _assets.FirstOrDefault(a => Path.GetFileNameWithoutExtension(a.Key).Equals(Path.GetFileNameWithoutExtension(name), StringComparison.OrdinalIgnoreCase)).Value) != null))
                 return null;
             if (type.IsInstanceOfType(asset)) return asset;
             return asset is GameObject go && typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : null;
-        }
-
-        public string[] GetAllAssetNames() => _assets.Keys.ToArray();
-        public bool Contains(string name) => _assets.ContainsKey(name);
-
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            if (unloadAllLoadedObjects)
-                foreach (var go in _assets.Values.OfType<GameObject>())
-                    foreach (var t in GameObject.Tree(go)) { t._destroyed = true; foreach (var c in t._components) c._destroyed = true; }
-            _destroyed = true;
         }
 
         // Builds one prefab: objects and components first, then the fields (so paths can point anywhere inside the prefab).
@@ -82,18 +69,9 @@ namespace UnityEngine
                     {
                         var typeName = c.GetProperty("type").GetString();
                         var type = FindType(typeName) ?? throw new InvalidDataException($"View component type '{typeName}' not found");
-                        Component component;
-                        if (typeof(Transform).IsAssignableFrom(type))
-                        {
-                            if (!type.IsInstanceOfType(go.transform)) go.ReplaceTransform((Transform)Activator.CreateInstance(type, true));
-                            component = go.transform;
-                        }
-                        else
-                        {
-                            component = (Component)Activator.CreateInstance(type, true);
-                            component.gameObject = go;
-                            go._components.Add(component);
-                        }
+                        var component = (Component)Activator.CreateInstance(type, true);
+                        component.gameObject = go;
+                        go._components.Add(component);
                         if (c.TryGetProperty("fields", out var fields)) _pending.Add((component, fields));
                     }
                 if (e.TryGetProperty("children", out var children))
@@ -175,8 +153,6 @@ namespace UnityEngine
                     var go = Resolve(v.GetString());
                     return go.GetComponent(type) ?? throw new InvalidDataException($"'{v.GetString()}' has no {type.Name}");
                 }
-                if (type == typeof(Sprite)) return new Sprite { name = v.GetString(), texture = new Texture2D(1, 1) };
-                if (typeof(Texture).IsAssignableFrom(type)) return new Texture2D(1, 1) { name = v.GetString() };
                 if (type.IsArray)
                 {
                     var items = v.EnumerateArray().Select(x => Convert(x, type.GetElementType()!)).ToList();
@@ -200,14 +176,7 @@ namespace UnityEngine
                     var f = v.EnumerateArray().Select(x => x.GetSingle()).ToArray();
                     return new Color(f[0], f[1], f[2], f.Length > 3 ? f[3] : 1f);
                 }
-                if (type == typeof(Vector2) || type == typeof(Vector3))
-                {
-                    var f = v.EnumerateArray().Select(x => x.GetSingle()).ToArray();
-                    return type == typeof(Vector2) ? new Vector2(f[0], f[1]) : new Vector3(f[0], f[1], f.Length > 2 ? f[2] : 0);
-                }
-                if (type.IsPrimitive || type == typeof(decimal))
-                    return System.Convert.ChangeType(v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText(), type, CultureInfo.InvariantCulture);
-                return JsonSerializer.Deserialize(v.GetRawText(), type, new JsonSerializerOptions { IncludeFields = true });
+                return System.Convert.ChangeType(v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText(), type, CultureInfo.InvariantCulture);
             }
         }
     }

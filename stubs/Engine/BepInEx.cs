@@ -34,18 +34,14 @@ namespace BepInEx
             this.DependencyGUID = DependencyGUID;
             this.Flags = Flags;
         }
-        public BepInDependency(string DependencyGUID, string MinimumDependencyVersion) : this(DependencyGUID)
-            => MinimumVersion = Version.TryParse(MinimumDependencyVersion, out var v) ? v : null;
         public string DependencyGUID { get; }
         public DependencyFlags Flags { get; }
-        public Version MinimumVersion { get; }
     }
 
     public class PluginInfo
     {
         public BepInPlugin Metadata { get; internal set; }
         public IEnumerable<BepInDependency> Dependencies { get; internal set; } = Array.Empty<BepInDependency>();
-        public string Location { get; internal set; }
         public BaseUnityPlugin Instance { get; internal set; }
         public override string ToString() => $"{Metadata?.Name} {Metadata?.Version}";
     }
@@ -76,7 +72,6 @@ namespace BepInEx
             {
                 Metadata = metadata,
                 Dependencies = MetadataHelper.GetDependencies(GetType()),
-                Location = GetType().Assembly.Location,
             };
             Info.Instance = this;
             Logger = BepInEx.Logging.Logger.CreateLogSource(metadata.Name);
@@ -91,7 +86,6 @@ namespace BepInEx
     public static class MetadataHelper
     {
         public static BepInPlugin GetMetadata(Type pluginType) => pluginType.GetCustomAttribute<BepInPlugin>();
-        public static BepInPlugin GetMetadata(object plugin) => GetMetadata(plugin.GetType());
         public static IEnumerable<BepInDependency> GetDependencies(Type plugin) => plugin.GetCustomAttributes<BepInDependency>(true);
     }
 }
@@ -113,7 +107,7 @@ namespace BepInEx.Bootstrap
             {
                 if (type.IsAbstract || !typeof(BaseUnityPlugin).IsAssignableFrom(type) || MetadataHelper.GetMetadata(type) is not { } meta) continue;
                 if (found.ContainsKey(meta.GUID) || PluginInfos.ContainsKey(meta.GUID)) { Log.LogWarning($"Skipping [{meta.Name}] because a plugin with the GUID {meta.GUID} is already loaded"); continue; }
-                found[meta.GUID] = (type, new PluginInfo { Metadata = meta, Dependencies = MetadataHelper.GetDependencies(type).ToList(), Location = type.Assembly.Location });
+                found[meta.GUID] = (type, new PluginInfo { Metadata = meta, Dependencies = MetadataHelper.GetDependencies(type).ToList() });
             }
             Log.LogInfo($"{found.Count} plugin{(found.Count == 1 ? "" : "s")} to load");
 
@@ -133,8 +127,7 @@ namespace BepInEx.Bootstrap
             {
                 var (type, info) = found[guid];
                 var missing = info.Dependencies.Where(d => (d.Flags & BepInDependency.DependencyFlags.HardDependency) != 0 &&
-                    (refused.Contains(d.DependencyGUID) || !PluginInfos.TryGetValue(d.DependencyGUID, out var dep) ||
-                     (d.MinimumVersion != null && dep.Metadata.Version < d.MinimumVersion))).Select(d => d.DependencyGUID).ToList();
+                    (refused.Contains(d.DependencyGUID) || !PluginInfos.ContainsKey(d.DependencyGUID))).Select(d => d.DependencyGUID).ToList();
                 if (missing.Count > 0)
                 {
                     refused.Add(guid);
@@ -167,63 +160,30 @@ namespace BepInEx.Logging
     [Flags]
     public enum LogLevel { None = 0, Fatal = 1, Error = 2, Warning = 4, Message = 8, Info = 16, Debug = 32, All = 63 }
 
-    public class LogEventArgs : EventArgs
+    public class ManualLogSource(string sourceName)
     {
-        public LogEventArgs(object data, LogLevel level, ILogSource source) { Data = data; Level = level; Source = source; }
-        public object Data { get; }
-        public LogLevel Level { get; }
-        public ILogSource Source { get; }
-        public override string ToString() => $"[{Level,-7}:{Source.SourceName,10}] {Data}";
-    }
-
-    public interface ILogSource : IDisposable
-    {
-        string SourceName { get; }
-        event EventHandler<LogEventArgs> LogEvent;
-    }
-
-    public class ManualLogSource : ILogSource
-    {
-        public ManualLogSource(string sourceName) => SourceName = sourceName;
-        public string SourceName { get; }
-        public event EventHandler<LogEventArgs> LogEvent;
-
-        public void Log(LogLevel level, object data)
-        {
-            var args = new LogEventArgs(data, level, this);
-            LogEvent?.Invoke(this, args);
-            Logger.Write(args);
-        }
-
-        public void LogFatal(object data) => Log(LogLevel.Fatal, data);
+        public string SourceName { get; } = sourceName;
+        public void Log(LogLevel level, object data) => Logger.Write(level, SourceName, data);
         public void LogError(object data) => Log(LogLevel.Error, data);
         public void LogWarning(object data) => Log(LogLevel.Warning, data);
         public void LogMessage(object data) => Log(LogLevel.Message, data);
         public void LogInfo(object data) => Log(LogLevel.Info, data);
         public void LogDebug(object data) => Log(LogLevel.Debug, data);
-        public void Dispose() => Logger.Sources.Remove(this);
     }
 
-    // The log hub: every source's events go to the console and to BepInEx/LogOutput.log (Debug level is kept out of the console).
+    // The log hub: every source's lines go to the console and to BepInEx/LogOutput.log (Debug level is kept out of the console).
     public static class Logger
     {
         private static readonly object FileLock = new();
-        public static List<ILogSource> Sources { get; } = new();
-        public static LogLevel ConsoleLevels { get; set; } = LogLevel.All & ~LogLevel.Debug;
 
-        public static ManualLogSource CreateLogSource(string sourceName)
-        {
-            var source = new ManualLogSource(sourceName);
-            lock (Sources) Sources.Add(source);
-            return source;
-        }
+        public static ManualLogSource CreateLogSource(string sourceName) => new(sourceName);
 
-        internal static void Write(LogEventArgs args)
+        internal static void Write(LogLevel level, string source, object data)
         {
-            var line = args.ToString();
-            if ((args.Level & ConsoleLevels) != 0) lock (FileLock) Console.WriteLine(line);
+            var line = $"[{level,-7}:{source,10}] {data}";
             lock (FileLock)
             {
+                if (level != LogLevel.Debug) Console.WriteLine(line);
                 try
                 {
                     Directory.CreateDirectory(Paths.BepInExRootPath);
@@ -237,52 +197,18 @@ namespace BepInEx.Logging
 
 namespace BepInEx.Configuration
 {
-    public sealed class ConfigDefinition : IEquatable<ConfigDefinition>
+    public sealed record ConfigDefinition(string Section, string Key)
     {
-        public ConfigDefinition(string section, string key) { Section = section; Key = key; }
-        public string Section { get; }
-        public string Key { get; }
-        public bool Equals(ConfigDefinition other) => other != null && Section == other.Section && Key == other.Key;
-        public override bool Equals(object obj) => Equals(obj as ConfigDefinition);
-        public override int GetHashCode() => HashCode.Combine(Section, Key);
         public override string ToString() => $"{Section}.{Key}";
     }
 
-    public class ConfigDescription
+    public abstract class ConfigEntryBase(ConfigFile configFile, ConfigDefinition definition, Type settingType, object defaultValue, string description)
     {
-        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
-        {
-            Description = description ?? "";
-            AcceptableValues = acceptableValues;
-            Tags = tags;
-        }
-        public string Description { get; }
-        public AcceptableValueBase AcceptableValues { get; }
-        public object[] Tags { get; }
-        public static ConfigDescription Empty { get; } = new("");
-    }
-
-    public abstract class AcceptableValueBase
-    {
-        public abstract object Clamp(object value);
-        public abstract string ToDescriptionString();
-    }
-
-    public abstract class ConfigEntryBase
-    {
-        protected ConfigEntryBase(ConfigFile configFile, ConfigDefinition definition, Type settingType, object defaultValue, ConfigDescription description)
-        {
-            ConfigFile = configFile;
-            Definition = definition;
-            SettingType = settingType;
-            DefaultValue = defaultValue;
-            Description = description ?? ConfigDescription.Empty;
-        }
-        public ConfigFile ConfigFile { get; }
-        public ConfigDefinition Definition { get; }
-        public ConfigDescription Description { get; }
-        public Type SettingType { get; }
-        public object DefaultValue { get; }
+        public ConfigFile ConfigFile { get; } = configFile;
+        public ConfigDefinition Definition { get; } = definition;
+        public string Description { get; } = description ?? "";
+        public Type SettingType { get; } = settingType;
+        public object DefaultValue { get; } = defaultValue;
         public abstract object BoxedValue { get; set; }
         public string GetSerializedValue() => TomlTypeConverter.ConvertToString(BoxedValue, SettingType);
         public void SetSerializedValue(string value)
@@ -290,38 +216,25 @@ namespace BepInEx.Configuration
             try { BoxedValue = TomlTypeConverter.ConvertToValue(value, SettingType); }
             catch (Exception e) { ConfigFile.Log.LogWarning($"Config value of setting \"{Definition}\" could not be parsed and will be ignored. Reason: {e.Message}; Value: {value}"); }
         }
-        protected object ClampValue(object value) => Description.AcceptableValues?.Clamp(value) ?? value;
-        protected void OnSettingChanged(object sender) => ConfigFile.OnSettingChanged(sender, this);
     }
 
-    public sealed class ConfigEntry<T> : ConfigEntryBase
+    public sealed class ConfigEntry<T>(ConfigFile configFile, ConfigDefinition definition, T defaultValue, string description)
+        : ConfigEntryBase(configFile, definition, typeof(T), defaultValue, description)
     {
-        private T _value;
-        internal ConfigEntry(ConfigFile configFile, ConfigDefinition definition, T defaultValue, ConfigDescription description)
-            : base(configFile, definition, typeof(T), defaultValue, description) => _value = (T)ClampValue(defaultValue);
-
-        public event EventHandler SettingChanged;
+        private T _value = defaultValue;
 
         public T Value
         {
             get => _value;
             set
             {
-                value = (T)ClampValue(value);
                 if (EqualityComparer<T>.Default.Equals(_value, value)) return;
                 _value = value;
-                SettingChanged?.Invoke(this, EventArgs.Empty);
-                OnSettingChanged(this);
+                ConfigFile.Save();
             }
         }
 
         public override object BoxedValue { get => Value; set => Value = (T)value; }
-    }
-
-    public class SettingChangedEventArgs : EventArgs
-    {
-        public SettingChangedEventArgs(ConfigEntryBase changedSetting) => ChangedSetting = changedSetting;
-        public ConfigEntryBase ChangedSetting { get; }
     }
 
     public class ConfigFile
@@ -342,23 +255,18 @@ namespace BepInEx.Configuration
         }
 
         public string ConfigFilePath { get; }
-        public bool SaveOnConfigSet { get; set; } = true;
-        public event EventHandler<SettingChangedEventArgs> SettingChanged;
 
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
-            Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null) =>
-            Bind(new ConfigDefinition(section, key), defaultValue, configDescription);
-        public ConfigEntry<T> Bind<T>(ConfigDefinition configDefinition, T defaultValue, ConfigDescription configDescription = null)
+        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description = "")
         {
             if (!TomlTypeConverter.CanConvert(typeof(T))) throw new ArgumentException($"Type {typeof(T)} is not supported by the config system");
+            var definition = new ConfigDefinition(section, key);
             lock (_lock)
             {
-                if (_entries.TryGetValue(configDefinition, out var existing)) return (ConfigEntry<T>)existing;
-                var entry = new ConfigEntry<T>(this, configDefinition, defaultValue, configDescription);
-                _entries[configDefinition] = entry;
-                if (_orphans.Remove(configDefinition, out var saved)) entry.SetSerializedValue(saved);
-                if (SaveOnConfigSet) Save();
+                if (_entries.TryGetValue(definition, out var existing)) return (ConfigEntry<T>)existing;
+                var entry = new ConfigEntry<T>(this, definition, defaultValue, description);
+                _entries[definition] = entry;
+                if (_orphans.Remove(definition, out var saved)) entry.SetSerializedValue(saved);
+                Save();
                 return entry;
             }
         }
@@ -400,10 +308,9 @@ namespace BepInEx.Configuration
                     {
                         if (entry != null)
                         {
-                            if (entry.Description.Description.Length > 0) sb.AppendLine("## " + entry.Description.Description.Replace("\n", "\n## "));
+                            if (entry.Description.Length > 0) sb.AppendLine("## " + entry.Description.Replace("\n", "\n## "));
                             sb.AppendLine("# Setting type: " + entry.SettingType.Name);
                             sb.AppendLine("# Default value: " + TomlTypeConverter.ConvertToString(entry.DefaultValue, entry.SettingType));
-                            if (entry.Description.AcceptableValues != null) sb.AppendLine(entry.Description.AcceptableValues.ToDescriptionString());
                         }
                         sb.AppendLine($"{def.Key} = {value}").AppendLine();
                     }
@@ -411,14 +318,7 @@ namespace BepInEx.Configuration
                 File.WriteAllText(ConfigFilePath, sb.ToString());
             }
         }
-
-        internal void OnSettingChanged(object sender, ConfigEntryBase changed)
-        {
-            SettingChanged?.Invoke(sender, new SettingChangedEventArgs(changed));
-            if (SaveOnConfigSet) Save();
-        }
     }
-
     public static class TomlTypeConverter
     {
         public static bool CanConvert(Type type) => type == typeof(string) || type.IsEnum || type.IsPrimitive || type == typeof(decimal);

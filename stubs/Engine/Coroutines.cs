@@ -1,5 +1,5 @@
-// Stand-in for Unity's coroutines (not served here): Coroutine, YieldInstruction, WaitForSeconds, WaitForSecondsRealtime,
-// WaitUntil, WaitWhile, WaitForEndOfFrame, CustomYieldInstruction and AsyncOperation, stepped by the frame loop after Update.
+// Stand-in for Unity's coroutines (not served here): Coroutine, YieldInstruction, WaitForSeconds, WaitUntil and
+// CustomYieldInstruction, stepped by the frame loop after Update.
 // A yielded IEnumerator runs nested and its parent waits for its end; a yielded Coroutine is waited for; `null` waits a frame.
 using System.Collections;
 
@@ -13,8 +13,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) => m_Seconds = seconds;
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -23,32 +21,11 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private readonly float _until;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; _until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < _until;
-    }
-
     public sealed class WaitUntil : CustomYieldInstruction
     {
         private readonly Func<bool> _predicate;
         public WaitUntil(Func<bool> predicate) => _predicate = predicate;
         public override bool keepWaiting => !_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitWhile(Func<bool> predicate) => _predicate = predicate;
-        public override bool keepWaiting => _predicate();
-    }
-
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone { get; internal set; }
-        internal void Complete() => isDone = true;
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -59,15 +36,12 @@ namespace UnityEngine
         private float _resumeAt;
         private IEnumerator _custom;
         private Coroutine _waitFor;
-        private AsyncOperation _operation;
         private int _lastFrame = -1;
-        internal readonly IEnumerator Routine;
         internal bool Done { get; private set; }
 
         private Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             _owner = owner;
-            Routine = routine;
             _stack.Push(routine);
         }
 
@@ -107,14 +81,13 @@ namespace UnityEngine
                 if (c._resumeAt > Time.time + 1e-4f) continue;
                 if (c._custom != null && c._custom.MoveNext()) continue;
                 if (c._waitFor != null && !c._waitFor.Done) continue;
-                if (c._operation != null && !c._operation.isDone) continue;
                 c.Advance();
             }
         }
 
         private void Advance()
         {
-            _resumeAt = 0; _custom = null; _waitFor = null; _operation = null;
+            _resumeAt = 0; _custom = null; _waitFor = null;
             _lastFrame = Time.frameCount;
             while (!Done)
             {
@@ -129,7 +102,6 @@ namespace UnityEngine
                     case WaitForSeconds w: _resumeAt = Time.time + w.m_Seconds; return;
                     case CustomYieldInstruction y: _custom = y; return;
                     case Coroutine other: _waitFor = other; return;
-                    case AsyncOperation op: _operation = op; return;
                     case IEnumerator nested: _stack.Push(nested); continue;
                     default: return;
                 }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's player loop and UnitySynchronizationContext (not served here): the host calls Init() once on its main
-// thread and then Frame() for each frame (posted callbacks, pending Awake/OnEnable, Start, Update, coroutines, LateUpdate,
-// pending Destroy, key presses cleared). Calls made off the main thread are queued and run there at the start of the next frame.
+// thread and then Frame() for each frame (posted callbacks, pending Awake/OnEnable, Start, Update, coroutines, pending Destroy,
+// key presses cleared). Calls made off the main thread are queued and run there at the start of the next frame.
 using System.Collections.Concurrent;
 
 namespace UnityEngine
@@ -11,7 +11,7 @@ namespace UnityEngine
         private static int _mainThread;
         private static readonly ConcurrentQueue<Action> Queue = new();
         private static readonly List<Behaviour> PendingStart = new();
-        private static readonly List<(Object obj, float at)> PendingDestroy = new();
+        private static readonly List<Object> PendingDestroy = new();
 
         internal static bool IsMainThread => _mainThread == 0 || Environment.CurrentManagedThreadId == _mainThread;
 
@@ -32,10 +32,7 @@ namespace UnityEngine
 
         internal static void AddPendingStart(Behaviour b) { lock (Gate) if (!PendingStart.Contains(b)) PendingStart.Add(b); }
 
-        internal static void ScheduleDestroy(Object obj, float delay)
-        {
-            lock (Gate) PendingDestroy.Add((obj, Time.time + delay));
-        }
+        internal static void ScheduleDestroy(Object obj) { lock (Gate) PendingDestroy.Add(obj); }
 
         // The thread that runs the frames is the main thread (a test runner may drive them from another thread than Init's);
         // during a frame the engine's SynchronizationContext is current.
@@ -69,13 +66,8 @@ namespace UnityEngine
             }
             SendToAll("Update");
             Coroutine.StepAll();
-            SendToAll("LateUpdate");
             List<Object> destroying;
-            lock (Gate)
-            {
-                destroying = PendingDestroy.Where(d => d.at <= Time.time).Select(d => d.obj).ToList();
-                PendingDestroy.RemoveAll(d => d.at <= Time.time);
-            }
+            lock (Gate) { destroying = PendingDestroy.ToList(); PendingDestroy.Clear(); }
             foreach (var obj in destroying) Object.DestroyImmediate(obj);
             InputSystem.Keyboard.current.EndFrame();
             InputSystem.Mouse.current.EndFrame();
@@ -127,13 +119,9 @@ namespace UnityEngine
 
     public static class Time
     {
-        private static readonly System.Diagnostics.Stopwatch Clock = System.Diagnostics.Stopwatch.StartNew();
-        public static float deltaTime { get; private set; } = 0.02f;
-        public static float unscaledDeltaTime => deltaTime;
+        public static float deltaTime => 0.02f;
         public static float time => (float)timeAsDouble;
-        public static float unscaledTime => time;
         public static double timeAsDouble { get; private set; }
-        public static float realtimeSinceStartup => (float)Clock.Elapsed.TotalSeconds;
         public static int frameCount { get; private set; }
 
         internal static void Advance()

@@ -1,5 +1,5 @@
-// Stand-in for Unity's UnityEngine.Events (not served here): UnityEvent/UnityEvent<T> with runtime listeners (AddListener,
-// RemoveListener, RemoveAllListeners) and persistent calls (the ones a view file sets up). Invoke runs the persistent calls, then
+// Stand-in for Unity's UnityEngine.Events (not served here): UnityEvent/UnityEvent<T> with runtime listeners (AddListener)
+// and persistent calls (the ones a view file sets up). Invoke runs the persistent calls, then
 // the runtime listeners. Instantiate copies the persistent calls (re-pointed into the clone) but not the runtime listeners.
 using System.Reflection;
 
@@ -7,7 +7,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     // A call set up in a view: a method by name on a target object, with an optional fixed argument.
     internal sealed class PersistentCall
@@ -34,16 +33,10 @@ namespace UnityEngine.Events
         internal List<PersistentCall> _persistent = new();
         internal readonly List<Delegate> _listeners = new();
 
-        public int GetPersistentEventCount() => _persistent.Count;
-        public string GetPersistentMethodName(int index) => _persistent[index].MethodName;
-        public Object GetPersistentTarget(int index) => _persistent[index].Target as Object;
-        public void RemoveAllListeners() { lock (_listeners) _listeners.Clear(); }
-
         internal void AddPersistentCall(object target, string method, object argument, bool hasArgument) =>
             _persistent.Add(new PersistentCall { Target = target, MethodName = method, Argument = argument, HasArgument = hasArgument });
 
         protected void AddDelegate(Delegate d) { lock (_listeners) _listeners.Add(d); }
-        protected void RemoveDelegate(Delegate d) { lock (_listeners) { var i = _listeners.LastIndexOf(d); if (i >= 0) _listeners.RemoveAt(i); } }
 
         protected void InvokeAll(params object[] args)
         {
@@ -76,7 +69,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => AddDelegate(call);
-        public void RemoveListener(UnityAction call) => RemoveDelegate(call);
         public void Invoke() => InvokeAll();
     }
 
@@ -84,15 +76,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => AddDelegate(call);
-        public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
         public void Invoke(T0 arg0) => InvokeAll(arg0);
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) => AddDelegate(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => RemoveDelegate(call);
-        public void Invoke(T0 arg0, T1 arg1) => InvokeAll(arg0, arg1);
     }
 }

@@ -12,21 +12,12 @@ namespace UnityEngine
         internal bool _activeSelf = true, _dontDestroyOnLoad, _live;
         private Transform _transform;
 
-        public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
         public Transform transform => _transform;
-        public GameObject gameObject => this;
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy { get { lock (EngineLoop.Gate) return ActiveInHierarchyNoLock(); } }
         internal bool ActiveInHierarchyNoLock() => _activeSelf && !_destroyed && (_transform._parent == null || _transform._parent.gameObject.ActiveInHierarchyNoLock());
-        public SceneManagement.Scene scene => new(_dontDestroyOnLoad ? "DontDestroyOnLoad" : SceneManagement.SceneManager.GetActiveScene().name);
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
-        public GameObject(string name, params Type[] components) : this(name, true)
-        {
-            foreach (var t in components) AddComponent(t);
-        }
 
         internal GameObject(string name, bool live)
         {
@@ -44,22 +35,6 @@ namespace UnityEngine
         internal static List<GameObject> LiveObjects() { lock (EngineLoop.Gate) return Live.Where(g => !g._destroyed).ToList(); }
         internal Component[] ComponentSnapshot() { lock (EngineLoop.Gate) return _components.ToArray(); }
 
-        internal void ReplaceTransform(Transform t)
-        {
-            lock (EngineLoop.Gate)
-            {
-                var old = _transform;
-                t.gameObject = this;
-                t._parent = old._parent; t._children.AddRange(old._children);
-                t._localPosition = old._localPosition; t._localRotation = old._localRotation; t._localScale = old._localScale;
-                foreach (var c in t._children) c._parent = t;
-                if (old._parent != null) old._parent._children[old._parent._children.IndexOf(old)] = t;
-                _components[_components.IndexOf(old)] = t;
-                _transform = t;
-                old._destroyed = true;
-            }
-        }
-
         public void SetActive(bool value)
         {
             if (_activeSelf == value) return;
@@ -67,32 +42,10 @@ namespace UnityEngine
             if (_live) EngineLoop.OnMain(() => Activate(this));
         }
 
-        public static GameObject Find(string name)
-        {
-            var slash = name.TrimStart('/').IndexOf('/');
-            var rootName = slash < 0 ? name.TrimStart('/') : name.TrimStart('/')[..slash];
-            foreach (var go in LiveObjects())
-            {
-                if (!go.activeInHierarchy) continue;
-                if (slash < 0 && go.name == rootName) return go;
-                if (slash >= 0 && go.transform.parent == null && go.name == rootName && go.transform.Find(name.TrimStart('/')[(slash + 1)..]) is { } t && t.gameObject.activeInHierarchy)
-                    return t.gameObject;
-            }
-            return null;
-        }
-
-        public bool CompareTag(string t) => tag == t;
-
         // ---- components ----
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)
         {
-            if (type == typeof(Transform)) return _transform;
-            if (typeof(Transform).IsAssignableFrom(type))
-            {
-                if (!type.IsInstanceOfType(_transform)) ReplaceTransform((Transform)Activator.CreateInstance(type, true));
-                return _transform;
-            }
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             lock (EngineLoop.Gate) _components.Add(c);
@@ -112,11 +65,9 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) { lock (EngineLoop.Gate) return _components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c._destroyed); }
-        public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
         public T[] GetComponents<T>() { lock (EngineLoop.Gate) return _components.Where(c => c is T && !c._destroyed).Cast<T>().ToArray(); }
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => (Component)InChildren(type, includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => InChildren(typeof(T), includeInactive).Cast<T>().ToArray();
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
@@ -234,59 +185,39 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject?.transform;
         public new string name { get => gameObject?.name ?? base.name; set { if (gameObject != null) gameObject.name = value; else base.name = value; } }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-        public bool CompareTag(string t) => gameObject.tag == t;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
         public T GetComponentInParent<T>(bool includeInactive) => gameObject.GetComponentInParent<T>(includeInactive);
         public override string ToString() => _destroyed ? "null" : $"{name} ({GetType().FullName})";
     }
 
+    // The tree only: nothing reads positions here, so the parent and children are all a Transform keeps.
     public class Transform : Component, IEnumerable
     {
         internal Transform _parent;
         internal readonly List<Transform> _children = new();
-        internal Vector3 _localPosition, _localScale = Vector3.one;
-        internal Quaternion _localRotation = Quaternion.identity;
 
-        public Transform parent { get => _parent; set => SetParent(value, true); }
+        public Transform parent => _parent;
         public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }
         public int childCount { get { lock (EngineLoop.Gate) return _children.Count; } }
-        public Transform GetChild(int index) { lock (EngineLoop.Gate) return _children[index]; }
         public IEnumerator GetEnumerator() { lock (EngineLoop.Gate) return _children.ToList().GetEnumerator(); }
-        public int GetSiblingIndex() => _parent == null ? 0 : _parent._children.IndexOf(this);
-        public void SetSiblingIndex(int index)
-        {
-            if (_parent == null) return;
-            lock (EngineLoop.Gate) { _parent._children.Remove(this); _parent._children.Insert(Math.Clamp(index, 0, _parent._children.Count), this); }
-        }
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t._parent) if (t == p) return true; return false; }
 
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (ReferenceEquals(p, _parent)) return;
-            var world = position; var worldRot = rotation;
             lock (EngineLoop.Gate)
             {
                 _parent?._children.Remove(this);
                 _parent = p;
                 p?._children.Add(this);
             }
-            if (worldPositionStays) { position = world; rotation = worldRot; }
             if (gameObject._live) EngineLoop.OnMain(() => GameObject.Activate(gameObject));
         }
-
-        public void DetachChildren() { foreach (var c in _children.ToList()) c.SetParent(null); }
 
         public Transform Find(string path)
         {
@@ -299,36 +230,5 @@ namespace UnityEngine
             }
             return t;
         }
-
-        public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
-        public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
-        public Vector3 localScale { get => _localScale; set => _localScale = value; }
-        public Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
-        public Vector3 position
-        {
-            get => _parent == null ? _localPosition : _parent.TransformPoint(_localPosition);
-            set => _localPosition = _parent == null ? value : _parent.InverseTransformPoint(value);
-        }
-        public Quaternion rotation
-        {
-            get => _parent == null ? _localRotation : _parent.rotation * _localRotation;
-            set => _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
-        }
-        public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
-        public Vector3 InverseTransformPoint(Vector3 p)
-        {
-            var s = lossyScale;
-            var v = Quaternion.Inverse(rotation) * (p - position);
-            return new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
-        }
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-    }
-
-    public class RectTransform : Transform
-    {
-        [SerializeField] private Vector2 m_SizeDelta, m_AnchoredPosition;
-        public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
-        public Vector2 anchoredPosition { get => m_AnchoredPosition; set => m_AnchoredPosition = value; }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Behaviour, MonoBehaviour and ScriptableObject (not served here): the messages (Awake, OnEnable, Start,
-// Update, LateUpdate, OnDisable, OnDestroy) are found by name on public or private instance methods, inherited ones included,
+// Update, OnDisable, OnDestroy) are found by name on public or private instance methods, inherited ones included,
 // and sent by reflection as Unity sends them; a message that throws is logged and the engine goes on. Also the script
 // attributes (SerializeField, Header) and JetBrains.Annotations.UsedImplicitly, which UnityEngine.CoreModule carries.
 using System.Collections;
@@ -32,21 +32,13 @@ namespace UnityEngine
             if (routine == null) throw new NullReferenceException("routine is null");
             return Coroutine.Start(this, routine);
         }
-        public Coroutine StartCoroutine(string methodName) =>
-            StartCoroutine((IEnumerator)Messages.Find(GetType(), methodName)?.Invoke(this, null));
-
         public void StopCoroutine(Coroutine routine) => routine?.Stop();
-        public void StopCoroutine(IEnumerator routine)
-        {
-            lock (EngineLoop.Gate) foreach (var c in _coroutines.Where(c => c.Routine == routine).ToList()) c.Stop();
-        }
         public void StopAllCoroutines()
         {
             List<Coroutine> all;
             lock (EngineLoop.Gate) all = _coroutines.ToList();
             foreach (var c in all) c.Stop();
         }
-
     }
 
     // Finds and sends messages by name (cached per type).
@@ -89,17 +81,7 @@ namespace UnityEngine
     }
 
     // Assets made of data (the game's Item, SelectableLevel, EnemyType ... derive from it).
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            var so = (ScriptableObject)Activator.CreateInstance(type, true);
-            Messages.Send(so, "Awake");
-            Messages.Send(so, "OnEnable");
-            return so;
-        }
-    }
+    public class ScriptableObject : Object { }
 }
 
 namespace JetBrains.Annotations

@@ -7,18 +7,14 @@ using UnityEngine.Events;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None, InstanceID }
-    public enum FindObjectsInactive { Exclude, Include }
-
     public class Object
     {
         private static int _nextId;
-        private int _id = Interlocked.Increment(ref _nextId);
+        private readonly int _id = Interlocked.Increment(ref _nextId);
         private string _name = "";
         internal volatile bool _destroyed;
 
         public string name { get => _name; set => _name = value ?? ""; }
-        public int GetInstanceID() => _id;
         public override string ToString() => _destroyed ? "null" : $"{name} ({GetType().FullName})";
         public override bool Equals(object other) => other is Object o ? this == o : other == null && _destroyed;
         public override int GetHashCode() => _id;
@@ -29,37 +25,10 @@ namespace UnityEngine
         public static implicit operator bool(Object o) => Alive(o);
 
         // ---- Instantiate ----
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)Clone(original, parent, instantiateInWorldSpace);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            var clone = (T)Clone(original, null, false);
-            var t = clone is GameObject g ? g.transform : (clone as Component)?.transform;
-            if (t != null) { t.position = position; t.rotation = rotation; }
-            return clone;
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            var clone = (T)Clone(original, parent, true);
-            var t = clone is GameObject g ? g.transform : (clone as Component)?.transform;
-            if (t != null) { t.position = position; t.rotation = rotation; }
-            return clone;
-        }
-        public static Object Instantiate(Object original) => Clone(original, null, false);
-        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false);
-
-        private static Object Clone(Object original, Transform parent, bool worldSpace)
+        public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-            GameObject sourceRoot = original as GameObject ?? (original as Component)?.gameObject;
-            if (sourceRoot == null)
-            {
-                var copy = (Object)original.MemberwiseClone();
-                copy._id = Interlocked.Increment(ref _nextId);
-                copy.name = original.name + "(Clone)";
-                return copy;
-            }
+            var sourceRoot = original as GameObject ?? ((Component)(Object)original).gameObject;
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             GameObject cloneRoot;
             lock (EngineLoop.Gate)
@@ -68,21 +37,19 @@ namespace UnityEngine
                 foreach (var pair in map)
                     if (pair.Key is Component src) CopyFields(src, pair.Value, map);
                 cloneRoot.name = sourceRoot.name + "(Clone)";
-                if (parent != null) cloneRoot.transform.SetParent(parent, worldSpace);
+                if (parent != null) cloneRoot.transform.SetParent(parent, false);
                 foreach (var pair in map) if (pair.Value is GameObject g) g.Register();
             }
             EngineLoop.OnMain(() => GameObject.Activate(cloneRoot));
-            return map[original];
+            return (T)map[original];
         }
 
         private static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
         {
-            var go = new GameObject(source.name, false) { _activeSelf = source._activeSelf, tag = source.tag, layer = source.layer };
+            var go = new GameObject(source.name, false) { _activeSelf = source._activeSelf };
             map[source] = go;
             var st = source.transform;
-            if (st.GetType() != typeof(Transform)) go.ReplaceTransform((Transform)Activator.CreateInstance(st.GetType(), true));
             var ct = go.transform;
-            ct._localPosition = st._localPosition; ct._localRotation = st._localRotation; ct._localScale = st._localScale;
             map[st] = ct;
             foreach (var c in source._components)
             {
@@ -162,15 +129,12 @@ namespace UnityEngine
         }
 
         // ---- Destroy ----
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t)
+        public static void Destroy(Object obj)
         {
-            if (!Alive(obj)) return;
-            EngineLoop.ScheduleDestroy(obj, t);
+            if (Alive(obj)) EngineLoop.ScheduleDestroy(obj);
         }
 
-        public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
+        public static void DestroyImmediate(Object obj)
         {
             if (!Alive(obj)) return;
             switch (obj)
@@ -190,17 +154,10 @@ namespace UnityEngine
 
         // ---- Find ----
         public static T[] FindObjectsOfType<T>() where T : Object => FindAll(typeof(T), false).Cast<T>().ToArray();
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => FindAll(typeof(T), includeInactive).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type) => FindAll(type, false).ToArray();
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive) => FindAll(type, includeInactive).ToArray();
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsOfType<T>();
-        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object => FindObjectsOfType<T>(inactive == FindObjectsInactive.Include);
-        public static T FindObjectOfType<T>() where T : Object => FindAll(typeof(T), false).Cast<T>().FirstOrDefault();
+        public static T FindObjectOfType<T>() where T : Object => FindObjectOfType<T>(false);
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object => FindAll(typeof(T), includeInactive).Cast<T>().FirstOrDefault();
-        public static Object FindObjectOfType(Type type) => FindAll(type, false).FirstOrDefault();
         public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
-        public static T FindFirstObjectByType<T>(FindObjectsInactive inactive) where T : Object => FindObjectOfType<T>(inactive == FindObjectsInactive.Include);
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
 
         internal static IEnumerable<Object> FindAll(Type type, bool includeInactive)
         {
