@@ -10,7 +10,6 @@ namespace Dawn;
 
 public interface IDataContainer
 {
-    T GetOrSetDefault<T>(NamespacedKey key, T defaultValue);
     T GetOrCreateDefault<T>(NamespacedKey key) where T : new();
     void Set<T>(NamespacedKey key, T value);
     IDisposable CreateEditContext();

@@ -37,10 +37,7 @@ public sealed class DawnEnemyInfo(NamespacedKey<DawnEnemyInfo> key, EnemyType en
     public EnemyType EnemyType { get; } = enemyType;
 }
 
-public sealed class DawnWeatherEffectInfo(NamespacedKey<DawnWeatherEffectInfo> key, LevelWeatherType weatherType) : DawnBaseInfo<DawnWeatherEffectInfo>(key)
-{
-    public LevelWeatherType WeatherType { get; } = weatherType;
-}
+public sealed class DawnWeatherEffectInfo(NamespacedKey<DawnWeatherEffectInfo> key) : DawnBaseInfo<DawnWeatherEffectInfo>(key);
 
 public static class LethalContent
 {
@@ -65,7 +62,7 @@ public static class LethalContent
         {
             if (Moons.IsFrozen) return;
             foreach (var weather in Enum.GetValues<LevelWeatherType>().Where(w => w != LevelWeatherType.None))
-                Weathers.Register(new(WeatherKey(weather), weather));
+                Weathers.Register(new(WeatherKey(weather)));
             foreach (var item in LethalCompanyGame.Items) Items.Register(new(ItemKey(item), item));
             foreach (var enemy in LethalCompanyGame.Enemies) Enemies.Register(new(EnemyKey(enemy), enemy));
             foreach (var level in LethalCompanyGame.Levels)

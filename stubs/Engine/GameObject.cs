@@ -10,20 +10,19 @@ namespace UnityEngine
         private static readonly List<GameObject> Live = new();
         internal readonly List<Component> _components = new();
         internal bool _activeSelf = true, _dontDestroyOnLoad, _live;
-        private Transform _transform;
 
-        public Transform transform => _transform;
+        public Transform transform { get; }
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy { get { lock (EngineLoop.Gate) return ActiveInHierarchyNoLock(); } }
-        internal bool ActiveInHierarchyNoLock() => _activeSelf && !_destroyed && (_transform._parent == null || _transform._parent.gameObject.ActiveInHierarchyNoLock());
+        internal bool ActiveInHierarchyNoLock() => _activeSelf && !_destroyed && (transform._parent == null || transform._parent.gameObject.ActiveInHierarchyNoLock());
 
         public GameObject(string name) : this(name, true) { }
 
         internal GameObject(string name, bool live)
         {
             this.name = name;
-            _transform = new Transform { gameObject = this };
-            _components.Add(_transform);
+            transform = new Transform { gameObject = this };
+            _components.Add(transform);
             if (live) Register();
         }
 
@@ -73,7 +72,7 @@ namespace UnityEngine
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive)
         {
-            for (var t = _transform; t != null; t = t.parent)
+            for (var t = transform; t != null; t = t.parent)
                 if ((includeInactive || t.gameObject.activeInHierarchy) && t.gameObject.GetComponent(typeof(T)) is { } c) return (T)(object)c;
             return default;
         }
@@ -89,7 +88,7 @@ namespace UnityEngine
         {
             if (!includeInactive && !go.ActiveInHierarchyNoLock()) return;
             result.AddRange(go._components.Where(c => type.IsInstanceOfType(c) && !c._destroyed));
-            foreach (var child in go._transform._children) Collect(child.gameObject, type, includeInactive, result);
+            foreach (var child in go.transform._children) Collect(child.gameObject, type, includeInactive, result);
         }
 
         internal static List<GameObject> Tree(GameObject root)
@@ -102,7 +101,7 @@ namespace UnityEngine
         private static void AddTree(GameObject go, List<GameObject> list)
         {
             list.Add(go);
-            foreach (var c in go._transform._children) AddTree(c.gameObject, list);
+            foreach (var c in go.transform._children) AddTree(c.gameObject, list);
         }
 
         // ---- messages ----
@@ -168,11 +167,11 @@ namespace UnityEngine
                     if (c is not Transform) DisableAndDestroy(c);
             lock (EngineLoop.Gate)
             {
-                if (detach && root._transform._parent != null) root._transform._parent._children.Remove(root._transform);
+                if (detach && root.transform._parent != null) root.transform._parent._children.Remove(root.transform);
                 foreach (var go in tree)
                 {
                     go._destroyed = true;
-                    go._transform._destroyed = true;
+                    go.transform._destroyed = true;
                     Live.Remove(go);
                 }
             }

@@ -26,8 +26,8 @@ public class SelectableLevel : ScriptableObject
 public class Item : ScriptableObject
 {
     public string itemName;
-    public int itemId, creditsWorth, minValue, maxValue;
-    public bool isScrap, twoHanded;
+    public int itemId, minValue, maxValue;
+    public bool isScrap;
     public float weight = 1f;
     public Sprite itemIcon;
 }
@@ -70,18 +70,17 @@ public class EndOfGameStats
 
 public static partial class LethalCompanyGame
 {
-    private static Item NewItem(string name, bool scrap, int min, int max, int cost = 0, bool twoHanded = false) =>
-        new() { name = name, itemName = name, isScrap = scrap, minValue = min, maxValue = max, creditsWorth = cost, twoHanded = twoHanded, itemIcon = new Sprite { name = name } };
+    private static Item NewItem(string name, bool scrap, int min, int max) =>
+        new() { name = name, itemName = name, isScrap = scrap, minValue = min, maxValue = max, itemIcon = new Sprite { name = name } };
 
     // Items with their vanilla values in credits (a scrap's value is drawn between minValue and maxValue); itemId is the index.
     public static readonly Item[] Items = Numbered(
     [
-        NewItem("Gold bar", true, 102, 210), NewItem("Cash register", true, 80, 160, twoHanded: true), NewItem("Rubber Ducky", true, 5, 76),
-        NewItem("Hive", true, 40, 150), NewItem("Large axle", true, 36, 56, twoHanded: true), NewItem("V-type engine", true, 20, 56, twoHanded: true),
+        NewItem("Gold bar", true, 102, 210), NewItem("Cash register", true, 80, 160), NewItem("Rubber Ducky", true, 5, 76),
+        NewItem("Hive", true, 40, 150), NewItem("Large axle", true, 36, 56), NewItem("V-type engine", true, 20, 56),
         NewItem("Brass bell", true, 48, 80), NewItem("Magnifying glass", true, 44, 60), NewItem("Cookie mold pan", true, 12, 40),
-        NewItem("Apparatus", true, 80, 80, twoHanded: true), NewItem("Shotgun", true, 30, 90, twoHanded: true), NewItem("Kitchen knife", true, 35, 35),
-        NewItem("Body", true, 5, 5, twoHanded: true), NewItem("Jetpack", false, 0, 0, 900, true), NewItem("Shovel", false, 0, 0, 30),
-        NewItem("Flashlight", false, 0, 0, 15),
+        NewItem("Apparatus", true, 80, 80), NewItem("Shotgun", true, 30, 90), NewItem("Kitchen knife", true, 35, 35),
+        NewItem("Body", true, 5, 5), NewItem("Jetpack", false, 0, 0), NewItem("Shovel", false, 0, 0), NewItem("Flashlight", false, 0, 0),
     ]);
 
     private static Item[] Numbered(Item[] items)

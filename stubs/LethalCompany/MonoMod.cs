@@ -1,6 +1,6 @@
 // Stand-in for MonoMod.Cil and MonoMod.RuntimeDetour (not served here). No runtime IL rewriter or detour is served here:
 // an ILCursor edits the Mono.Cecil instruction list of the ILContext it is given, and nothing ever hands one a live method
-// (the IL.* manipulators are stored, never run); a Hook or ILHook is kept until disposed and applied to nothing.
+// (the IL.* manipulators are stored, never run); a Hook is applied to nothing.
 using System.Reflection;
 using Mono.Cecil;
 using Mono.Cecil.Cil;
@@ -32,7 +32,6 @@ namespace MonoMod.Cil
         public int Index { get; set; }
         public Collection<Instruction> Instrs => Context.Instrs;
         public Instruction Next => Index < Instrs.Count ? Instrs[Index] : null;
-        public Instruction Prev => Index > 0 ? Instrs[Index - 1] : null;
 
         public bool TryGotoNext(params Func<Instruction, bool>[] predicates) => TryGotoNext(MoveType.Before, predicates);
         public bool TryGotoNext(MoveType moveType, params Func<Instruction, bool>[] predicates)
@@ -122,23 +121,12 @@ namespace MonoMod.Cil
 
 namespace MonoMod.RuntimeDetour
 {
-    // A detour from `from` to `to` (to's first parameter is the orig delegate): kept, applied to nothing.
-    public class Hook : IDisposable
+    // A detour from `from` to `to` (to's first parameter is the orig delegate): applied to nothing.
+    public class Hook
     {
-        public Hook(MethodBase from, Delegate to) { Method = from; Target = to; }
-        public MethodBase Method { get; }
-        public Delegate Target { get; }
-        public bool IsApplied { get; private set; }
-        public void Dispose() => IsApplied = false;
+        public Hook(MethodBase from, Delegate to) { }
     }
 
-    // An IL manipulation of `from`: kept, applied to nothing.
-    public class ILHook : IDisposable
-    {
-        public ILHook(MethodBase from, MonoMod.Cil.ILContext.Manipulator manipulator) { Method = from; Manipulator = manipulator; }
-        public MethodBase Method { get; }
-        public MonoMod.Cil.ILContext.Manipulator Manipulator { get; }
-        public bool IsApplied { get; private set; }
-        public void Dispose() => IsApplied = false;
-    }
+    // An IL manipulation of a method: the project only keeps a list of them, and makes none.
+    public class ILHook { }
 }

@@ -1,7 +1,7 @@
 // Stand-in for Lethal Company's players, items, enemies and ship/moon props (Assembly-CSharp, not served here):
 // GameNetcodeStuff.PlayerControllerB (dying, held items, where the player is), GrabbableObject, DeadBodyInfo, JetpackItem,
-// EnemyAI, ShipTeleporter, EntranceTeleport, DepositItemsDesk (selling to the company), and the classes the project only
-// IL-hooks (ManualCameraRenderer, ElevatorAnimationEvents, CadaverBloomAI). Stand-in only: the host-callable helpers marked so.
+// EnemyAI, ShipTeleporter, EntranceTeleport and DepositItemsDesk (selling to the company). Stand-in only: the host-callable
+// helpers marked so.
 using GameNetcodeStuff;
 using Unity.Netcode;
 using UnityEngine;
@@ -49,7 +49,6 @@ namespace GameNetcodeStuff
             var body = round.SpawnItem(LethalCompanyGame.ItemNamed("Body"), 5, isInHangarShipRoom ? StartOfRound.Instance.elevatorTransform : round.mapPropsContainer);
             body.isInFactory = isInsideFactory;
             deadBody = body.gameObject.AddComponent<DeadBodyInfo>();
-            (deadBody.playerScript, deadBody.playerObjectId, deadBody.causeOfDeath) = (this, (int)playerClientId, causeOfDeath);
         }
 
         public void DestroyItemInSlotAndSync(int itemSlot)
@@ -100,18 +99,13 @@ public class GrabbableObject : NetworkBehaviour
 {
     public Item itemProperties;
     public int scrapValue;
-    public bool isHeld, isPocketed, isInFactory, isInShipRoom, isInElevator, scrapPersistedThroughRounds;
+    public bool isHeld, isPocketed, isInFactory, isInShipRoom, scrapPersistedThroughRounds;
     public PlayerControllerB playerHeldBy;
 
     public void SetScrapValue(int setValueTo) => scrapValue = setValueTo;
 }
 
-public class DeadBodyInfo : MonoBehaviour
-{
-    public PlayerControllerB playerScript;
-    public int playerObjectId;
-    public CauseOfDeath causeOfDeath;
-}
+public class DeadBodyInfo : MonoBehaviour { }
 
 public class JetpackItem : GrabbableObject
 {
@@ -141,18 +135,6 @@ public class EnemyAI : NetworkBehaviour
         LethalCompanyGame.Show("HUD", $"{enemyType.enemyName} was killed");
         if (destroy) Destroy(gameObject);
     }
-}
-
-public class CadaverBloomAI : EnemyAI
-{
-}
-
-public class ManualCameraRenderer : NetworkBehaviour
-{
-}
-
-public class ElevatorAnimationEvents : MonoBehaviour
-{
 }
 
 public class ShipTeleporter : NetworkBehaviour
@@ -212,7 +194,7 @@ public class DepositItemsDesk : NetworkBehaviour
         if (item == null) return false;
         item.playerHeldBy?.DropItem(Array.IndexOf(item.playerHeldBy.ItemSlots, item));
         item.transform.SetParent(transform, false);
-        (item.isInShipRoom, item.isInElevator) = (false, false);
+        item.isInShipRoom = false;
         itemsOnCounter.Add(item);
         LethalCompanyGame.Show("HUD", $"{item.itemProperties.itemName} placed on the counter");
         return true;

@@ -54,7 +54,6 @@ public static partial class LethalCompanyGame
         lever.playersManager = round;
         Add<ShipTeleporter>(ship, "Teleporter");
         Add<ShipTeleporter>(ship, "InverseTeleporter").isInverseTeleporter = true;
-        Add<ManualCameraRenderer>(ship, "ShipMonitor");
         Add<DepositItemsDesk>(ship, "CompanyDesk");
     });
 }
@@ -421,7 +420,7 @@ public class RoundManager : NetworkBehaviour
         grabbable.itemProperties = item;
         grabbable.SetScrapValue(scrapValue);
         grabbable.isInFactory = parent == mapPropsContainer;
-        grabbable.isInShipRoom = grabbable.isInElevator = parent == StartOfRound.Instance.elevatorTransform;
+        grabbable.isInShipRoom = parent == StartOfRound.Instance.elevatorTransform;
         go.SetActive(true);
         spawnedSyncedObjects.Add(go);
         if (item.isScrap && grabbable.isInFactory) totalScrapValueInLevel += scrapValue;
@@ -455,7 +454,7 @@ public class RoundManager : NetworkBehaviour
             .FirstOrDefault(g => g.itemProperties.isScrap && !g.isHeld && (itemName == "" || g.itemProperties.itemName.Equals(itemName, StringComparison.OrdinalIgnoreCase)));
         if (scrap == null) return false;
         scrap.transform.SetParent(StartOfRound.Instance.elevatorTransform, false);
-        (scrap.isInFactory, scrap.isInShipRoom, scrap.isInElevator) = (false, true, true);
+        (scrap.isInFactory, scrap.isInShipRoom) = (false, true);
         CollectNewScrapForThisRound(scrap);
         return true;
     }
@@ -499,7 +498,7 @@ public class RoundManager : NetworkBehaviour
 public class InteractTrigger : MonoBehaviour
 {
     public bool interactable = true;
-    public string hoverTip = "", disabledHoverTip = "";
+    public string disabledHoverTip = "";
 }
 
 public class StartMatchLever : NetworkBehaviour
@@ -563,10 +562,8 @@ public class Terminal : NetworkBehaviour
     };
 
     public int groupCredits, numberOfItemsInDropship;
-    public List<int> orderedItemsFromTerminal = new();
     public SelectableLevel[] moonsCatalogueList = LethalCompanyGame.Levels;
     public TerminalNodesList terminalNodes = new() { allKeywords = [new TerminalKeyword { name = "Moons", word = "moons", specialKeywordResult = MoonsCatalogue }] };
-    public TerminalNode currentNode;
     public TMP_InputField screenText;
     public string currentText = "";
     private SelectableLevel _routeToConfirm;
@@ -633,7 +630,6 @@ public class Terminal : NetworkBehaviour
 
     public void LoadNewNode(TerminalNode node)
     {
-        currentNode = node;
         currentText = TextPostProcess(node.displayText, node);
         LethalCompanyGame.Show("Terminal", "\n" + currentText);
     }
@@ -649,9 +645,5 @@ public class Terminal : NetworkBehaviour
             .Replace("[totalCost]", $"${node.itemCost}");
     }
 
-    public void ClearBoughtItems()
-    {
-        orderedItemsFromTerminal.Clear();
-        numberOfItemsInDropship = 0;
-    }
+    public void ClearBoughtItems() => numberOfItemsInDropship = 0;
 }
