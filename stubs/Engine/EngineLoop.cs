@@ -104,15 +104,6 @@ namespace UnityEngine
         private sealed class EngineSynchronizationContext : SynchronizationContext
         {
             public override void Post(SendOrPostCallback d, object state) => Queue.Enqueue(() => d(state));
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                if (IsMainThread) { d(state); return; }
-                using var done = new ManualResetEventSlim();
-                Exception error = null;
-                Queue.Enqueue(() => { try { d(state); } catch (Exception e) { error = e; } finally { done.Set(); } });
-                done.Wait();
-                if (error != null) throw error;
-            }
             public override SynchronizationContext CreateCopy() => this;
         }
     }

@@ -1,6 +1,6 @@
-// Stand-in for Unity's UnityEngine.Events (not served here): UnityEvent/UnityEvent<T> with runtime listeners (AddListener)
-// and persistent calls (the ones a view file sets up). Invoke runs the persistent calls, then
-// the runtime listeners. Instantiate copies the persistent calls (re-pointed into the clone) but not the runtime listeners.
+// Stand-in for Unity's UnityEngine.Events (not served here): UnityEvent/UnityEvent<T> with runtime listeners (AddListener) and
+// persistent calls (the ones a view file sets up). Invoke runs the persistent calls, then the runtime listeners. Instantiate
+// copies the persistent calls (re-pointed into the clone) but not the runtime listeners.
 using System.Reflection;
 
 namespace UnityEngine.Events

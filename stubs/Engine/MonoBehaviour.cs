@@ -74,11 +74,7 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public sealed class HeaderAttribute : Attribute
-    {
-        public readonly string header;
-        public HeaderAttribute(string header) => this.header = header;
-    }
+    public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
 
     // Assets made of data (the game's Item, SelectableLevel, EnemyType ... derive from it).
     public class ScriptableObject : Object { }

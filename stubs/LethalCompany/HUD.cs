@@ -55,13 +55,6 @@ public class HUDManager : NetworkBehaviour
     public void HideHUD(bool hide) => HookChain.Of<On.HUDManager.orig_HideHUD>()(this, hide);
     private void orig_HideHUD(bool hide) => hudHidden = hide;
 
-    // Stand-in only: the local player types a chat message and presses Enter.
-    public void TypeChat(string text)
-    {
-        chatTextField.text = text;
-        SubmitChat_performed(default);
-    }
-
     private void SubmitChat_performed(InputAction.CallbackContext context) => HookChain.Of<On.HUDManager.orig_SubmitChat_performed>()(this, context);
     private void orig_SubmitChat_performed(InputAction.CallbackContext context)
     {
