@@ -76,7 +76,8 @@ public static class Host
 
     /// <summary>
     /// Carries out one command: "call Type.member.Method args…", "set Type.member value", "press Key", "wait seconds", "screen", "quit".
-    /// Type is the name of a live component type (or a static class). Returns false on quit.
+    /// Type is the name of a live component type (or a static class), or an active game object's name then one of its components'
+    /// types ("HostButton.Button.Press"). Returns false on quit.
     /// </summary>
     public static bool Execute(string line)
     {
@@ -137,15 +138,23 @@ public static class Host
         else throw new MissingMemberException(type.Name, name);
     }
 
-    // "Type.a.b.last": the live component (or static class) named Type, followed through members a and b; last is left to the caller.
+    // "Type.a.b.last": the live component (or static class) named Type, or "Name.Component.a.last": that component of the active
+    // game object named Name; followed through members a and b; last is left to the caller.
     private static (object? target, Type type, string name) Resolve(string path)
     {
         var parts = path.Split('.');
-        var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(SafeTypes).FirstOrDefault(t => t.Name == parts[0])
-            ?? throw new TypeLoadException($"No type named {parts[0]}");
-        object? target = typeof(Object).IsAssignableFrom(type)
-            ? Object.FindObjectsOfType(type).FirstOrDefault() ?? throw new InvalidOperationException($"No live {type.Name}")
-            : null;
+        var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(SafeTypes).FirstOrDefault(t => t.Name == parts[0]);
+        object? target = null;
+        if (type == null)
+        {
+            target = Object.FindObjectsOfType<Transform>().Where(t => t.name == parts[0] && t.gameObject.activeInHierarchy)
+                .SelectMany(t => t.GetComponents<Component>()).FirstOrDefault(c => c.GetType().Name == parts[1])
+                ?? throw new InvalidOperationException($"No live component or game object named {parts[0]}");
+            type = target.GetType();
+            parts = parts[1..];
+        }
+        else if (typeof(Object).IsAssignableFrom(type))
+            target = Object.FindObjectsOfType(type).FirstOrDefault() ?? throw new InvalidOperationException($"No live {type.Name}");
         const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
         foreach (var member in parts[1..^1])
         {
