@@ -98,7 +98,7 @@ public class UI_MatchPlayerList : MonoBehaviour {
 
   private void RemovePlayer(UserInfo userInfo) {
     var nameplate = _nameplates[userInfo];
-    DestroyImmediate(nameplate.gameObject); // now: packets later in this frame must not update a player who left
+    DestroyImmediate(nameplate.gameObject); // at once: packets later in this frame must not update a player who left
     _nameplates.Remove(userInfo);
   }
 
