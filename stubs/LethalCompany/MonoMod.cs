@@ -1,6 +1,6 @@
-// Stand-in for MonoMod.Cil and MonoMod.RuntimeDetour (not served here). No runtime IL rewriter or detour is served here:
-// an ILCursor edits the Mono.Cecil instruction list of the ILContext it is given, and nothing ever hands one a live method
-// (the IL.* manipulators are stored, never run); a Hook is applied to nothing.
+// Stand-in for MonoMod.Cil and MonoMod.RuntimeDetour (not served here). No runtime IL rewriter is served here: an ILCursor
+// edits the Mono.Cecil instruction list of the ILContext it is given, and nothing ever hands one a live method (the IL.*
+// manipulators are stored, never run). A Hook is handed on to Lib.Harmony, which detours the method.
 using System.Reflection;
 using Mono.Cecil;
 using Mono.Cecil.Cil;
@@ -121,10 +121,40 @@ namespace MonoMod.Cil
 
 namespace MonoMod.RuntimeDetour
 {
-    // A detour from `from` to `to` (to's first parameter is the orig delegate): applied to nothing.
+    using HarmonyLib;
+
+    // A detour from `from` to `to` (to's first parameter is the orig delegate, then the instance), for an instance method that
+    // returns nothing: a Harmony prefix on `from` calls `to` and skips the original; orig runs the original body.
     public class Hook
     {
-        public Hook(MethodBase from, Delegate to) { }
+        private static readonly Dictionary<MethodBase, Hook> Detoured = new();
+        private readonly MethodBase _from;
+        private readonly Delegate _to;
+        private bool _inOrig;
+
+        public Hook(MethodBase from, Delegate to)
+        {
+            (_from, _to) = (from, to);
+            Detoured[from] = this;
+            new Harmony("MonoMod.RuntimeDetour.Hook").Patch(from, prefix: new HarmonyMethod(typeof(Hook), nameof(Prefix)));
+        }
+
+        private static bool Prefix(MethodBase __originalMethod, object __instance)
+        {
+            var hook = Detoured[__originalMethod];
+            if (hook._inOrig)
+                return true;
+            var orig = Delegate.CreateDelegate(hook._to.Method.GetParameters()[0].ParameterType, hook, typeof(Hook).GetMethod(nameof(Orig), BindingFlags.NonPublic | BindingFlags.Instance)!);
+            hook._to.DynamicInvoke(orig, __instance);
+            return false;
+        }
+
+        private void Orig(object self)
+        {
+            _inOrig = true;
+            try { _from.Invoke(self, BindingFlags.DoNotWrapExceptions, null, null, null); }
+            finally { _inOrig = false; }
+        }
     }
 
     // An IL manipulation of a method: the project only keeps a list of them, and makes none.

@@ -23,6 +23,8 @@ public class LoginTests(GameFixture game)
 
         Assert.Equal(("Tester", 76561190000000042UL, 81), (login.PreferredUsername, login.SteamID, login.GameVersion));
         Assert.Equal((me.User!.UUID, "Tester"), (Network.LocalUser.UUID, Network.LocalUser.Username));
+        Assert.True(Host.RunUntil(() => me.Received.OfType<ACVPacket>().Any(), 10));
+        Assert.Equal(1, Assert.Single(me.Received.OfType<ACVPacket>()).VID);
         Assert.False(Object.FindObjectOfType<MenuManager>().menuNotification.activeSelf);
     }
 
