@@ -1,6 +1,7 @@
 // Stand-in for the Diomedes conductor (a game's server, not rebuilt): a WebSocket server on 127.0.0.1 at /client speaking the
-// Athena packets of Diomedes.Shared. It logs clients in, keeps private matches and their crews, and relays what a client sends
-// for its match as the packet the client code handles. Game rules (winners, leaderboards, lives) are sent by its operator or a test.
+// Athena packets of Diomedes.Shared. It logs clients in, keeps private matches, their crews and their host's settings (given to a
+// player who joins), and relays what a client sends for its match as the packet the client code handles. Game rules (winners,
+// leaderboards, lives) are sent by its operator or a test.
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Threading.Channels;
@@ -80,6 +81,7 @@ public sealed class ConductorMatch
     public List<ConductorClient> Members { get; } = new();
     public HashSet<byte> ReadyCrews { get; } = new();
     internal Dictionary<byte, int> QuotasPassed { get; } = new();
+    internal Dictionary<GameSettingsType, NewGameSettingsPacket> Settings { get; } = new(); // the host's latest of each type
 
     public CrewInfo? CrewOf(Guid uuid) => Crews.FirstOrDefault(it => it.Users.Any(u => u.UUID == uuid));
 
@@ -368,7 +370,10 @@ public sealed class ConductorServer(ConductorOptions? options = null) : IAsyncDi
                     SendTo(match.Members.Where(it => it.User!.UUID == match.HostUUID), new GenerateDataRequestPacket { Seed = match.Seed });
                 }
                 break;
-            case NewGameSettingsPacket or RaceGameDataPacket or KnockoutNewQuotaPacket or BingoBoardPacket or StartDayPacket:
+            case NewGameSettingsPacket p when user.UUID == match.HostUUID:
+                SendTo(match.Members, match.Settings[p.Type] = p);
+                break;
+            case RaceGameDataPacket or KnockoutNewQuotaPacket or BingoBoardPacket or StartDayPacket:
                 SendTo(match.Members, packet);
                 break;
             case BingoChallengeCompletePacket p:
@@ -464,6 +469,8 @@ public sealed class ConductorServer(ConductorOptions? options = null) : IAsyncDi
         match.Members.Add(client);
         client.Match = match;
         SendTo([client], new MatchJoinSuccessPacket { MatchInfo = match.ToInfo() });
+        foreach (var settings in match.Settings.Values)
+            SendTo([client], settings);
     }
 
     private void Leave(ConductorClient client)

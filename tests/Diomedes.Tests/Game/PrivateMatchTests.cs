@@ -1,5 +1,7 @@
 using System.Diagnostics;
+using System.Net.WebSockets;
 using Athena;
+using Athena.WebSockets;
 using Dawn.Utils;
 using Diomedes.Client;
 using Diomedes.Client.GameMode;
@@ -43,6 +45,38 @@ public class PrivateMatchTests(GameFixture game)
         var data = new MemoryStream();
         new MainGameSettings { StartingCredits = startingCredits }.AthenaWriteTo(new BinaryWriter(data));
         return new NewGameSettingsPacket { Type = GameSettingsType.Main, Data = data.ToArray() };
+    }
+
+    /// <summary>Another player's bare connection to the conductor, logged in as a guest: sends packets and reads what it is sent.</summary>
+    private sealed class Peer(AthenaWebSocketTransport transport) : INetworkConnection, IDisposable
+    {
+        public static Peer LogIn(string url, string username)
+        {
+            var socket = new ClientWebSocket();
+            socket.ConnectAsync(new Uri(url), CancellationToken.None).Wait();
+            var peer = new Peer(new AthenaWebSocketTransport(socket));
+            new LoginGuestPacket { PreferredUsername = username }.Send(peer);
+            peer.Next<LoginSuccessPacket>();
+            return peer;
+        }
+
+        /// <summary>Reads what the conductor sends until a T (at most 10 s).</summary>
+        public T Next<T>()
+        {
+            using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+            while (true)
+            {
+                var reader = new BinaryReader(new MemoryStream(transport.RecvAsync(timeout.Token).AsTask().Result.ToArray()));
+                if (reader.ReadPacketID() == (PacketID)typeof(T).GetField("ID")!.GetValue(null)!)
+                    return (T)typeof(T).GetMethod("AthenaReadFrom")!.Invoke(null, [reader])!;
+            }
+        }
+
+        public byte[] RentBuffer() => new byte[transport.MaxPacketSize];
+        public void SendBuffer(byte[] buffer, int size) => transport.SendAsync(buffer.AsMemory(0, size), CancellationToken.None).AsTask().Wait();
+        public void Register(PacketRegister register) { }
+        public void Unregister(PacketRegister register) { }
+        public void Dispose() => transport.DisposeAsync().AsTask().Wait();
     }
 
     // The server's news of Bob joining in a new crew (Crew 2) and Carol in the player's.
@@ -101,6 +135,23 @@ public class PrivateMatchTests(GameFixture game)
                 Crews = [new CrewInfo { ID = 0, Users = [Bob], CaptainUUID = Bob.UUID }, new CrewInfo { ID = 1, Users = [Tester], CaptainUUID = Tester.UUID }] } });
             Shows("Info", "Knockout | 2 Players");
             Assert.Equal(["Bob [HOST] [CAPTAIN]", "Tester [CAPTAIN]"], Texts("Username"));
+
+            // Alice hosts a bingo match and sets its credits: the player, joining late, is given her settings, and those that his
+            // bingo panel sends (overtime on) are not the host's, so they go nowhere.
+            game.Conductor.Ignore = (_, _) => false;
+            Leave();
+            using var alice = Peer.LogIn(game.Conductor.Url, "Alice");
+            new CreatePrivateLobbyPacket { GameMode = GameModeType.Bingo }.Send(alice);
+            var code = alice.Next<MatchJoinSuccessPacket>().MatchInfo.JoinCode;
+            MainSettings(900).Send(alice);
+            alice.Next<NewGameSettingsPacket>();
+            var joined = Mark;
+            Click("Portal");
+            Join(code.ToString());
+            Sent<NewGameSettingsPacket>(game, joined);
+            new RenameMatchPacket { NewName = "Alice's bingo" }.Send(alice);
+            Shows("Name", "Alice's bingo");
+            Assert.Equal(900, DiomedesPlugin.CurrentMatch!.GameMode.MainSettings.StartingCredits);
         }
         finally
         {
