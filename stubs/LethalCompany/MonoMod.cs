@@ -130,11 +130,13 @@ namespace MonoMod.RuntimeDetour
         private static readonly Dictionary<MethodBase, Hook> Detoured = new();
         private readonly MethodBase _from;
         private readonly Delegate _to;
+        private readonly Delegate _orig;
         private bool _inOrig;
 
         public Hook(MethodBase from, Delegate to)
         {
             (_from, _to) = (from, to);
+            _orig = Delegate.CreateDelegate(to.Method.GetParameters()[0].ParameterType, this, typeof(Hook).GetMethod(nameof(Orig), BindingFlags.NonPublic | BindingFlags.Instance)!);
             Detoured[from] = this;
             new Harmony("MonoMod.RuntimeDetour.Hook").Patch(from, prefix: new HarmonyMethod(typeof(Hook), nameof(Prefix)));
         }
@@ -144,8 +146,7 @@ namespace MonoMod.RuntimeDetour
             var hook = Detoured[__originalMethod];
             if (hook._inOrig)
                 return true;
-            var orig = Delegate.CreateDelegate(hook._to.Method.GetParameters()[0].ParameterType, hook, typeof(Hook).GetMethod(nameof(Orig), BindingFlags.NonPublic | BindingFlags.Instance)!);
-            hook._to.DynamicInvoke(orig, __instance);
+            hook._to.DynamicInvoke(hook._orig, __instance);
             return false;
         }
 
