@@ -47,6 +47,11 @@ public class AthenaWebSocketTransport(WebSocket socket) : INetworkTransport
                         await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
                     throw new WebSocketException(WebSocketError.ConnectionClosedPrematurely, "The other end closed the connection.");
                 }
+                if (message.Length + result.Count > MaxPacketSize)
+                {
+                    await socket.CloseOutputAsync(WebSocketCloseStatus.MessageTooBig, null, CancellationToken.None);
+                    throw new WebSocketException(WebSocketError.Faulted, $"A message is longer than the max packet size of {MaxPacketSize}.");
+                }
                 message.Write(buffer, 0, result.Count);
                 if (result.EndOfMessage)
                     return message.ToArray();

@@ -10,7 +10,7 @@ public class TransportTests
     private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
 
     /// <summary>A WebSocket pair over loopback: a ClientWebSocket and the socket an HttpListener accepted.</summary>
-    private static async Task<(HttpListener Listener, WebSocket Server, ClientWebSocket Client)> ConnectAsync()
+    internal static async Task<(HttpListener Listener, WebSocket Server, ClientWebSocket Client)> ConnectAsync()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
@@ -47,6 +47,22 @@ public class TransportTests
         received = await clientTransport.RecvAsync(CancellationToken.None).AsTask().WaitAsync(Timeout);
         Assert.Equal(packet, received.ToArray());
 
+        listener.Close();
+    }
+
+    [Fact]
+    public async Task AMessageLongerThanAPacketIsRefused()
+    {
+        var (listener, server, client) = await ConnectAsync();
+        var clientTransport = new AthenaWebSocketTransport(client);
+        var receive = clientTransport.RecvAsync(CancellationToken.None).AsTask();
+
+        var half = new byte[clientTransport.MaxPacketSize / 2];
+        for (var i = 0; i < 3; i++)
+            await server.SendAsync(half, WebSocketMessageType.Binary, false, CancellationToken.None);
+
+        await Assert.ThrowsAsync<WebSocketException>(() => receive.WaitAsync(Timeout));
+        Assert.Equal(WebSocketCloseStatus.MessageTooBig, (await server.ReceiveAsync(new byte[1], CancellationToken.None).WaitAsync(Timeout)).CloseStatus);
         listener.Close();
     }
 
