@@ -28,7 +28,7 @@ public class NewGameSettingsPacket : AthenaPacket
     {
         var type = (GameSettingsType)reader.ReadByte();
         int dataLength = reader.ReadInt32();
-        if (dataLength >= byte.MaxValue)
+        if (dataLength > byte.MaxValue)
         {
             throw new AthenaSerializationException($"Data has a length of {dataLength} exceeding the max {byte.MaxValue}");
         }
