@@ -33,4 +33,18 @@ public class ApiFormatTests
         var results = new DayResults(1, 2, 300, 450, [], DayResults.Flags.Apparatus);
         Assert.Contains("\"extra\":\"apparatus\"", JsonSerializer.Serialize(results, DiomedesAPI.JSONSettings));
     }
+
+    [Fact]
+    public void AMatchKeepsItsBingoBoardAndEventsInJson()
+    {
+        var key = new DiomedesKey("diomedes", "visit_titan");
+        var completed = new BingoChallengeCompleted(new DateTime(2025, 3, 4, 5, 6, 7, DateTimeKind.Utc), new CrewID(2), key);
+        var match = new Match(9, Diomedes.API.MatchType.Bingo, [], new BingoGameData(new BingoBoard([[new BingoSquare(key)]]), new CrewID(2)), [completed]);
+
+        var read = JsonSerializer.Deserialize<Match>(JsonSerializer.Serialize(match, DiomedesAPI.JSONSettings), DiomedesAPI.JSONSettings)!;
+
+        var data = Assert.IsType<BingoGameData>(read.GameData);
+        Assert.Equal((key, new CrewID(2)), (data.Board.Squares[0][0].ChallengeKey, data.WinningCrew));
+        Assert.Equal([completed], read.Events);
+    }
 }

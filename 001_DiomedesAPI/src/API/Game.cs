@@ -25,7 +25,7 @@ public sealed record DayResults(int Quota, int Day, int ScrapBottomLine, int Col
     [Flags]
     public enum Flags
     {
-        None = 1 << 0,
+        None = 0,
         Apparatus = 1 << 1
     }
 }
