@@ -33,6 +33,17 @@ public class SharedRulesTests
     }
 
     [Fact]
+    public void DaysCompareByTheirSeedAndAgainstNull()
+    {
+        DayInfo? none = null;
+        var day = new DayInfo { Seed = 7, MoonKey = "rend" };
+
+        Assert.True(day == new DayInfo { Seed = 7, MoonKey = "titan" });
+        Assert.True(day != new DayInfo { Seed = 8, MoonKey = "rend" });
+        Assert.True(day != null && none == null && null != day);
+    }
+
+    [Fact]
     public void HelpersFormatOrdinalsDifferencesAndLists()
     {
         Assert.Equal(["1st", "2nd", "3rd", "4th", "11th", "12th", "13th", "21st", "112th", "123rd"],
@@ -97,7 +108,7 @@ public class SharedRulesTests
         Assert.Equal(["a", "a", "b", "b", "c", "c"], new[] { 1, 2, 3, 5, 6, 10 }.Select(Pick));
         var random = new FixedRandom(0);
         random.NextWeighted(choices);
-        Assert.Equal((0, 11), random.Asked);
+        Assert.Equal((1, 11), random.Asked);
     }
 
     [Fact]

@@ -12,7 +12,7 @@ public class ChatFilter
     public ChatFilter(IEnumerable<string> words)
     {
         _regex = words.Select(it => new CompiledFilter(
-            new Regex($"\\b{it.ToLowerInvariant()}\\b", RegexOptions.IgnoreCase), // match at full words
+            new Regex($"\\b{Regex.Escape(it.ToLowerInvariant())}\\b", RegexOptions.IgnoreCase), // match at full words
             new string('*', it.Length))).ToList();
     }
 

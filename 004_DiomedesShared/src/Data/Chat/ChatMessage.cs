@@ -30,8 +30,9 @@ public partial class ChatMessage
         {
             var length = reader.ReadInt32();
 
-            if (length >= 256)
-                throw new AthenaSerializationException($"Message has a length of {length} exceeding the max 255");
+            // a chat message may be longer than other strings, up to what a packet carries
+            if (length > ushort.MaxValue)
+                throw new AthenaSerializationException($"Message has a length of {length} exceeding the max {ushort.MaxValue}");
 
             message = new string(Encoding.Unicode.GetChars(reader.ReadBytes(length)));
         }

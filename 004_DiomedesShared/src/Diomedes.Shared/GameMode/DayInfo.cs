@@ -11,7 +11,7 @@ namespace Diomedes.Shared.GameMode
         public bool IsCompanyDay { get; set; } = false;
         public int Seed { get; set; }
 
-        public static bool operator ==(DayInfo day1, DayInfo day2) => day1.Seed == day2.Seed;
+        public static bool operator ==(DayInfo day1, DayInfo day2) => day1?.Seed == day2?.Seed;
 
         public static bool operator !=(DayInfo day1, DayInfo day2) => !(day1 == day2);
 

@@ -45,7 +45,7 @@ namespace Diomedes.Shared.Logging
 
         public void Dispose()
         {
-            _timer?.Dispose();
+            _timer?.DisposeAsync().AsTask().Wait(); // waits for a flush that is running
             _writer?.Dispose();
             _stream?.Dispose();
         }

@@ -10,7 +10,7 @@ public static class RandomExtensions
     {
         var total = list.Sum(it => it.Weight);
 
-        var guaranteedValue = random.Next(0, total + 1);
+        var guaranteedValue = random.Next(1, total + 1);
 
         var item = default(T)!;
         foreach (var weighted in list)
