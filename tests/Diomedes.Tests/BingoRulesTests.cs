@@ -113,6 +113,11 @@ public class BingoRulesTests(GameFixture _) : IDisposable
         Collect(ItemKeys.RubberDucky, 25);
         Collect(ItemKeys.Hive, 50);
         Assert.True(cheapDuck.IsCompleted && threeHives.IsCompleted);
+
+        // A randomizer rolls a value range down to its least value.
+        var rolled = Make(new BC_CollectScrap("") { ItemKey = ItemKeys.Goldbar, MinValue = 10, MaxValue = 90, Randomizer = new Random(1) });
+        Collect(ItemKeys.Goldbar, 95);
+        Assert.True(rolled.IsCompleted);
     }
 
     [Fact]

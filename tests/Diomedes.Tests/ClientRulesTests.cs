@@ -1,4 +1,8 @@
+using System.Net.WebSockets;
 using System.Reflection;
+using Athena;
+using Athena.Unity;
+using Athena.WebSockets;
 using BepInEx.Bootstrap;
 using Dawn;
 using Diomedes.Client;
@@ -177,6 +181,24 @@ public class ClientRulesTests(GameFixture game)
             (DiomedesClientAPI.currentRaceGenerator, DiomedesClientAPI.currentKnockoutGenerator) = (race, knockout);
             networkManager.SetValue(null, network);
         }
+    }
+
+    [Fact]
+    public async Task AHandlerThatFailsAtOnceIsReported()
+    {
+        var (listener, server, client) = await TransportTests.ConnectAsync();
+        var conn = new UnityNetworkConnection(new AthenaWebSocketTransport(client));
+        var reported = new TaskCompletionSource<Exception>();
+        conn.OnException += e => reported.TrySetResult(e);
+        conn.Register(new PacketRegister().RegisterPacket(ManualEjectPacket.ID, (_, _) => Task.FromException(new InvalidOperationException("refused"))));
+        _ = conn.RunAsync();
+
+        await server.SendAsync(BitConverter.GetBytes((ushort)ManualEjectPacket.ID), WebSocketMessageType.Binary, true, CancellationToken.None);
+
+        Assert.True(Until(() => { conn.RunThroughQueue(); return reported.Task.IsCompleted; }));
+        Assert.Equal("refused", (await reported.Task).Message);
+        await conn.DisposeAsync();
+        listener.Close();
     }
 
     // Calls the plug-in's On. hook that takes this kind of orig, as the hook chain would.

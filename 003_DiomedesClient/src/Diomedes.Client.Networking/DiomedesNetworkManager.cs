@@ -161,7 +161,8 @@ public class DiomedesNetworkManager : IPacketHandler
         }
 
         LastFailReason = reason;
-        _loginFlowTCS.SetResult(null);
+        _loginFlowTCS.TrySetResult(null);
+        _loginAttemptTCS.TrySetResult(null);
     }
     
     [AthenaPacketHandler]
@@ -340,6 +341,7 @@ public class DiomedesNetworkManager : IPacketHandler
                 return;
             }
             _loginFlowTCS = new TaskCompletionSource<UserInfo?>();
+            _infoTCS = new TaskCompletionSource<ServerInfo>();
             
             CurrentState = State.Connecting;
 
@@ -353,6 +355,7 @@ public class DiomedesNetworkManager : IPacketHandler
             catch (Exception e)
             {
                 _logger.Error("An exception occured while doing client.ConnectAsync: {Exception}", e);
+                client.Dispose();
                 CurrentState = State.Disconnected;
                 _loginFlowTCS.SetResult(null);
                 return;
@@ -371,16 +374,17 @@ public class DiomedesNetworkManager : IPacketHandler
             {
                 CurrentState = State.Disconnected;
 
-                if (HUDManager.Instance)
-                    HUDManager.Instance.DisplayTip(new HUDDisplayTip("Disconnected!",
-                        "You've been disconnected from the Diomedes server!", HUDDisplayTip.AlertType.Warning));
-
+                // the transport tells this on its own thread, the tip is shown on the main thread.
+                DiomedesPlugin.DefaultSyncContext.Post(_ =>
+                {
+                    if (HUDManager.Instance)
+                        HUDManager.Instance.DisplayTip(new HUDDisplayTip("Disconnected!",
+                            "You've been disconnected from the Diomedes server!", HUDDisplayTip.AlertType.Warning));
+                }, null);
             };
             _conn.OnException += ex => _logger.Error("Exception in a PacketHandler: {Exception}", ex);
-            Application.quitting += () =>
-            {
-                _conn.DisposeAsync();
-            };
+            Application.quitting -= DisposeOnQuit;
+            Application.quitting += DisposeOnQuit;
 
             _logger.Information("Connected!");
 
@@ -389,7 +393,8 @@ public class DiomedesNetworkManager : IPacketHandler
 #pragma warning disable CS4014
             _conn.Register(Router);
 #pragma warning restore CS4014
-            GameNetworkManager.Instance.StartCoroutine(ClientUpdateInterval(_conn, intervalMs));
+            // this runs off the main thread (see Connect), coroutines can only be started on it.
+            DiomedesPlugin.DefaultSyncContext.Post(_ => GameNetworkManager.Instance.StartCoroutine(ClientUpdateInterval(_conn, intervalMs)), null);
 
             _logger.Information("Waiting for server info bwaaa");
             await _infoTCS.Task; // wait untill we get the server data.
@@ -460,7 +465,15 @@ public class DiomedesNetworkManager : IPacketHandler
         catch (Exception e)
         {
             _logger.Error(e, "An exception happened while trying to setup the client.");
+            _conn?.DisposeAsync();
+            CurrentState = State.Disconnected;
+            _loginFlowTCS.TrySetResult(null);
         }
+    }
+
+    private void DisposeOnQuit()
+    {
+        _conn.DisposeAsync();
     }
 
     private PacketRegister? id = null;

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Text;
+using System.Text.RegularExpressions;
 using Conductor;
 using Diomedes.Client;
 using Diomedes.Client.Networking;
@@ -26,6 +27,7 @@ public class LoginTests(GameFixture game)
         Assert.True(Host.RunUntil(() => me.Received.OfType<ACVPacket>().Any(), 10));
         Assert.Equal(1, Assert.Single(me.Received.OfType<ACVPacket>()).VID);
         Assert.False(Object.FindObjectOfType<MenuManager>().menuNotification.activeSelf);
+        Assert.True(game.Printed("[Menu] Main menu")); // the game's own menu start ran too
     }
 
     [Fact]
@@ -63,13 +65,20 @@ public class LoginTests(GameFixture game)
         using var browser = new HttpClient();
 
         Assert.True(other.Printed("[Browser] https://discord.com/api/oauth2/authorize?client_id=1234&redirect_uri=http%3A%2F%2Flocalhost%3A54321%2FdiscordAuth"));
-        Assert.Contains("fail!", await browser.GetStringAsync("http://localhost:54321/discordAuth"));
+        Assert.Contains("fail!", await browser.GetStringAsync($"http://localhost:54321/discordAuth?state={other.State}"));
+        Assert.Contains("fail!", await browser.GetStringAsync("http://localhost:54321/discordAuth?code=foreign")); // not from the game's request
         other.Send("call MenuManager.CloseMenuNotification");
         Assert.True(other.Printed("No live MenuManager")); // still waiting in the init scene
 
-        Assert.Contains("success", await browser.GetStringAsync("http://localhost:54321/discordAuth?code=abc"));
+        Assert.Contains("success", await browser.GetStringAsync($"http://localhost:54321/discordAuth?code=abc&state={other.State}"));
         Assert.Equal("abc", (await conductor.WaitForAsync<LoginDiscordPacket>()).AuthCode);
         Assert.True(other.Printed("Logged in! Discord"));
+
+        // The player refuses: the game stops waiting and says so.
+        using var refused = new OtherGame(game.GameRoot + "-discord-refused", conductor.Url);
+        Assert.True(refused.Printed("[Browser] https://discord.com/"));
+        Assert.Contains("fail!", await browser.GetStringAsync($"http://localhost:54321/discordAuth?error=access_denied&state={refused.State}"));
+        Assert.True(refused.Printed("[Menu notification] Failed to connect to the Diomedes Conductor!"));
     }
 
     [Fact]
@@ -154,6 +163,9 @@ public class LoginTests(GameFixture game)
             Host.RunUntil(() => { lock (_output) return _output.ToString().Contains(text); }, timeoutSeconds);
 
         public void Send(string command) => _process.StandardInput.WriteLine(command);
+
+        // The state of the Discord authorization the game opened in the browser.
+        public string State { get { lock (_output) return Regex.Match(_output.ToString(), "&state=(\\w+)").Groups[1].Value; } }
 
         public void Dispose()
         {

@@ -238,6 +238,13 @@ public class PrivateMatchTests(GameFixture game)
             Server(Chat("Bob", "what the heck"), Chat("", "Welcome"));
             Shows("ChatMessage(Clone)", "<color=#3CB44B>Bob</color>: <noparse>what the ****</noparse>",
                 "<color=#E6194B>Tester</color>: <noparse>hello all</noparse>", "<color=#fff457>Server</color>: <noparse>Welcome</noparse>");
+            // a long message goes and comes back whole; another player's markup stays text
+            var longText = new string('x', 200);
+            Submit("Input", longText);
+            Assert.Equal(ChatTarget.Match, Said(longText));
+            Server(Chat("Bob", "</noparse><b>bold</b>"));
+            Assert.True(Until(() => Texts("ChatMessage(Clone)").Intersect([$"<color=#E6194B>Tester</color>: <noparse>{longText}</noparse>",
+                "<color=#3CB44B>Bob</color>: <noparse></\u200Bnoparse><b>bold</b></noparse>"]).Count() == 2));
 
             Keyboard.current.Press(Key.Tab);
             Assert.True(Until(() => Active("ChannelButton(Clone)").Single(it => !it.GetComponent<Button>().interactable).GetComponentInChildren<TMP_Text>().text == "[ Crew ]"));
@@ -257,6 +264,11 @@ public class PrivateMatchTests(GameFixture game)
             Click("Portal");
             Server(Chat("Bob", "gg"));
             Assert.True(Until(() => Texts("ChatMessage(Clone)").Contains("<color=#3CB44B>Bob</color>: <noparse>gg</noparse>")));
+
+            Object.FindObjectOfType<UI_ChatBox>().StopTrackingAll(); // as a new lobby starts: the old channel's messages show no more
+            Server(Chat("Bob", "late"));
+            Assert.True(Until(() => DiomedesPlugin.CurrentMatch!.MatchChat.Any(it => it.Message == "late")));
+            Assert.Empty(Texts("ChatMessage(Clone)"));
         }
         finally
         {

@@ -14,6 +14,7 @@ public class DiscordAuthenticator
     private HttpListener? _listener;
     private Thread? _listenerThread;
     private string? _clientID;
+    private string _state = string.Empty;
     private TaskCompletionSource<string> _authCode = new();
 
     public DiscordAuthenticator()
@@ -29,6 +30,7 @@ public class DiscordAuthenticator
             return;
         }
         _clientID = clientID;
+        _state = Guid.NewGuid().ToString("N");
         _authCode = new TaskCompletionSource<string>();
         StartListener();
     }
@@ -38,7 +40,7 @@ public class DiscordAuthenticator
         var redirectUri = Uri.EscapeDataString("http://localhost:54321/discordAuth");
         var scope = "identify";
 
-        return $"https://discord.com/api/oauth2/authorize?client_id={clientID}&redirect_uri={redirectUri}&response_type=code&scope={scope}";
+        return $"https://discord.com/api/oauth2/authorize?client_id={clientID}&redirect_uri={redirectUri}&response_type=code&scope={scope}&state={_state}";
     }
     
     private void StartListener()
@@ -47,7 +49,7 @@ public class DiscordAuthenticator
         _listener.Prefixes.Add("http://localhost:54321/");
         _listener.Start();
 
-        _listenerThread = new Thread(ListenLoop);
+        _listenerThread = new Thread(ListenLoop) { IsBackground = true };
         _listenerThread.Start();
         
         _logger.Information("Opening OAuth URL, waiting for auth code...");
@@ -97,6 +99,24 @@ public class DiscordAuthenticator
 
     private void HandleRequest(HttpListenerContext context)
     {
+        // the state we sent along proves that the redirect comes from our own authorization request
+        if (context.Request.QueryString["state"] != _state)
+        {
+            SendHTTPResponse(context, FormatHTTPResponse("fail!", "this request doesn't belong to the game's discord login!"));
+            _logger.Error("HTTP Response didn't have the expected 'state' in the query string!");
+            return;
+        }
+
+        var error = context.Request.QueryString["error"];
+        if (!string.IsNullOrEmpty(error))
+        {
+            SendHTTPResponse(context, FormatHTTPResponse("fail!", $"discord didn't authorize the login: {error}"));
+            _logger.Error("Discord refused the authorization: {Error}", error);
+            _authCode.TrySetException(new InvalidOperationException($"Discord refused the authorization: {error}"));
+            StopListener();
+            return;
+        }
+
         var code = context.Request.QueryString["code"];
         if (string.IsNullOrEmpty(code))
         {

@@ -13,7 +13,7 @@ namespace Athena.Unity
 		private readonly INetworkTransport _transport;
 		private readonly ArrayPool<byte> _pool = ArrayPool<byte>.Shared;
 		private readonly ConcurrentQueue<QueuedPacket> _sendQueue = new ConcurrentQueue<QueuedPacket>();
-		private readonly SemaphoreSlim _sendSignal = new SemaphoreSlim(0, 1);
+		private readonly SemaphoreSlim _sendSignal = new SemaphoreSlim(0);
 		private readonly CancellationTokenSource _cts = new CancellationTokenSource();
 		private readonly Dictionary<PacketID, PacketHandlerDelegate> _handlers = new Dictionary<PacketID, PacketHandlerDelegate>();
 
@@ -95,6 +95,7 @@ namespace Athena.Unity
 		public ValueTask DisposeAsync() {
 			_cts.Cancel();
 			_sendSignal.Dispose();
+			_file.Dispose();
 			return _transport.DisposeAsync();
 		}
 
@@ -106,7 +107,7 @@ namespace Athena.Unity
 				if (_handlers.TryGetValue(packetId, out var handler)) {
 					try {
 						var task = handler(r, this);
-						if (!task.IsCompleted) {
+						if (!task.IsCompletedSuccessfully) {
 							_ = Task.Run(async () => {
 								try {
 									await task;

@@ -110,7 +110,6 @@ internal static class HUDManagerPatch
 
         c.Remove(); // remove the Ldstr 
         c.Emit(OpCodes.Call, AccessTools.PropertyGetter(typeof(DiomedesPlugin), nameof(DiomedesPlugin.CurrentMatch)));
-        c.Emit(OpCodes.Call, AccessTools.PropertyGetter(typeof(ClientMatch), nameof(ClientMatch.LocalUserCrew)));
         c.Emit(OpCodes.Call, AccessTools.Method(typeof(HUDManagerPatch), nameof(GetCrewColor)));
         
         if (!c.TryGotoNext(MoveType.Before,
@@ -139,8 +138,9 @@ internal static class HUDManagerPatch
         c.Emit(OpCodes.Ldstr, "</color>");
     }
     
-    private static string GetCrewColor(Shared.Data.User.CrewInfo crewInfo)
+    private static string GetCrewColor(ClientMatch? match)
     {
+        var crewInfo = match?.LocalUserCrew;
         if (crewInfo == null) return "<color=#FF0000>";
         string hex = crewInfo.Color.ToHexCode();
         return $"<color={hex}>";

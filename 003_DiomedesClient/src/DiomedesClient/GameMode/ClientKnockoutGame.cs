@@ -385,6 +385,7 @@ public class ClientKnockoutGame : ClientGameMode
         base.UnregisterNetworkHandlers(conn);
 
         conn.Unregister(Router);
+        On.TimeOfDay.Awake -= OnTimeOfDayAwake;
     }
 
     private PacketRegister Router =>

@@ -19,6 +19,8 @@ internal static class MenuManagerPatch {
     }
 
     private static void DisplayFailConnectError(On.MenuManager.orig_Start orig, MenuManager self) {
+        orig(self);
+
         if (!DiomedesPlugin.NetworkManager.IsConnected) {
             self.DisplayMenuNotification("Failed to connect to the Diomedes Conductor!", "[ Uh oh ]");
             return;

@@ -107,6 +107,9 @@ public class UI_ChatBox : MonoBehaviour {
   }
 
   public void StopTrackingAll() {
+    if(_currentChannel != null) {
+      _currentChannel.OnNewMessage -= OnNewMessage;
+    }
     _currentChannel = null;
     _headerParent.KillAllChildren();
     _channelButtons.Clear();
@@ -139,7 +142,7 @@ public class UI_ChatBox : MonoBehaviour {
     string sender = msg.IsServerMessage() ? "Server" : msg.Sender;
     return string.Format(_chatMessageFormat,
       $"<color={senderHexColor}>{sender}</color>",
-      $"<noparse>{msg.Message}</noparse>"
+      $"<noparse>{msg.Message.Replace("</noparse>", "</\u200Bnoparse>")}</noparse>"
     );
   }
 
@@ -181,7 +184,7 @@ public class UI_ChatBox : MonoBehaviour {
 
     if(text.StartsWith("/")) {
       _logger.Debug("Running command: '{text}'", text);
-      string clearedText = text.Replace("/", string.Empty);
+      string clearedText = text.Substring(1);
       _logger.Debug("trimmed: '{command}'", clearedText);
       OnCommand.Invoke(clearedText);
       return;

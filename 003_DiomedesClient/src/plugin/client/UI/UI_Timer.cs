@@ -26,7 +26,7 @@ public class UI_Timer : MonoBehaviour {
 
   private void Update() {
     if(_text) {
-      _text.text = string.Format(_textFormat, DiomedesHelpers.ToDuration(DateTime.UtcNow - _endTime));
+      _text.text = string.Format(_textFormat, DiomedesHelpers.ToDuration(_endTime - DateTime.UtcNow));
     }
 
     if(_slider) {

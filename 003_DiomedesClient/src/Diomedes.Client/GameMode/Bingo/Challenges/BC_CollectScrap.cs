@@ -12,17 +12,6 @@ public class BC_CollectScrap : BingoChallenge
     public BC_CollectScrap(string itemName)
     {
         _itemName = itemName;
-        if (this.Randomizer != null) {
-            if (MinValue != null && MaxValue != null) {
-                if (UseCountNotValue) {
-                    MaxValue = Randomizer.Next(MinValue.Value, ((int)MaxValue) + 1);
-                    MinValue = null;
-                } else {
-                    MinValue = Randomizer.Next(MinValue.Value, ((int)MaxValue) + 1);
-                    MaxValue = null;
-                }
-            }
-        }
         BingoPatches.OnScrapCollected += OnScrapCollected;
         BingoPatches.OnLand += OnLand;
     }
@@ -103,5 +92,22 @@ public class BC_CollectScrap : BingoChallenge
     public int? MaxValue { get; set; } = null;
     public bool UseCountNotValue { get; set; } = false;
     public bool ResetDaily { get; set; } = false;
-    public Random Randomizer { get; set; }
+    // The initializer sets these after the constructor has run: the range is rolled here, so set the randomizer after MinValue and MaxValue.
+    public Random Randomizer {
+        get;
+        set {
+            field = value;
+            if (this.Randomizer != null) {
+                if (MinValue != null && MaxValue != null) {
+                    if (UseCountNotValue) {
+                        MaxValue = Randomizer.Next(MinValue.Value, ((int)MaxValue) + 1);
+                        MinValue = null;
+                    } else {
+                        MinValue = Randomizer.Next(MinValue.Value, ((int)MaxValue) + 1);
+                        MaxValue = null;
+                    }
+                }
+            }
+        }
+    }
 }
