@@ -355,7 +355,6 @@ public class DiomedesNetworkManager : IPacketHandler
             catch (Exception e)
             {
                 _logger.Error("An exception occured while doing client.ConnectAsync: {Exception}", e);
-                client.Dispose();
                 CurrentState = State.Disconnected;
                 _loginFlowTCS.SetResult(null);
                 return;

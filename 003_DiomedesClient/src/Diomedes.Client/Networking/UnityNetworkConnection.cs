@@ -13,7 +13,7 @@ namespace Athena.Unity
 		private readonly INetworkTransport _transport;
 		private readonly ArrayPool<byte> _pool = ArrayPool<byte>.Shared;
 		private readonly ConcurrentQueue<QueuedPacket> _sendQueue = new ConcurrentQueue<QueuedPacket>();
-		private readonly SemaphoreSlim _sendSignal = new SemaphoreSlim(0);
+		private readonly SemaphoreSlim _sendSignal = new SemaphoreSlim(0, 1);
 		private readonly CancellationTokenSource _cts = new CancellationTokenSource();
 		private readonly Dictionary<PacketID, PacketHandlerDelegate> _handlers = new Dictionary<PacketID, PacketHandlerDelegate>();
 
