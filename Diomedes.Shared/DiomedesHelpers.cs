@@ -141,8 +141,7 @@ namespace Diomedes.Shared
 
         public static float GetProgress(DateTime start, DateTime end, DateTime now)
         {
-            var completion = (end - start).TotalSeconds;
-            return Math.Clamp((float)((now - start).TotalSeconds / completion), 0, 1);
+            return Math.Clamp((float)((now - start).TotalSeconds / (end - start).TotalSeconds), 0, 1);
         }
         
     }

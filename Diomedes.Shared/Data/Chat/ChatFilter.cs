@@ -7,18 +7,18 @@ namespace Diomedes.Shared.Data.Chat;
 
 public class ChatFilter
 {
-    private List<CompiledFilter> _regex;
+    private List<CompiledFilter> _filters;
 
     public ChatFilter(IEnumerable<string> words)
     {
-        _regex = words.Select(it => new CompiledFilter(
+        _filters = words.Select(it => new CompiledFilter(
             new Regex($"\\b{Regex.Escape(it.ToLowerInvariant())}\\b", RegexOptions.IgnoreCase), // match at full words
             new string('*', it.Length))).ToList();
     }
 
     public string Filter(string input)
     {
-        foreach (var (Regex, Replacement) in _regex)
+        foreach (var (Regex, Replacement) in _filters)
             input = Regex.Replace(input, Replacement);
         return input;
     }

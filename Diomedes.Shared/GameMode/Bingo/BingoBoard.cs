@@ -57,9 +57,9 @@ public partial class BingoBoard
         writer.Write(Namespaces.Length);
         foreach (var element in Namespaces)
         {
-            var e = Encoding.Unicode.GetBytes(element);
-            writer.Write(e.Length);
-            writer.Write(e);
+            var elementBytes = Encoding.Unicode.GetBytes(element);
+            writer.Write(elementBytes.Length);
+            writer.Write(elementBytes);
         }
 
         writer.Write(Squares.GetLength(0));

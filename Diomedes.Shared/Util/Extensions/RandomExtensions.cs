@@ -10,14 +10,14 @@ public static class RandomExtensions
     {
         var total = list.Sum(it => it.Weight);
 
-        var guaranteedValue = random.Next(1, total + 1);
+        var roll = random.Next(1, total + 1);
 
         var item = default(T)!;
         foreach (var weighted in list)
         {
             item = weighted;
-            guaranteedValue -= weighted.Weight;
-            if (guaranteedValue <= 0)
+            roll -= weighted.Weight;
+            if (roll <= 0)
             {
                 break;
             }
