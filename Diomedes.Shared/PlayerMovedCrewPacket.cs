@@ -24,17 +24,13 @@ namespace Diomedes.Shared
 
         public static PlayerMovedCrewPacket AthenaReadFrom(BinaryReader reader)
         {
-            Guid uUID;
-            {
-                var rawBytes = reader.ReadBytes(16);
-                uUID = new Guid(rawBytes);
-            }
-            var cREWID = reader.ReadByte();
+            var uuid = new Guid(reader.ReadBytes(16));
+            var crewID = reader.ReadByte();
 
             return new PlayerMovedCrewPacket()
             {
-                UUID = uUID,
-                CrewID = cREWID
+                UUID = uuid,
+                CrewID = crewID
             };
         }
 

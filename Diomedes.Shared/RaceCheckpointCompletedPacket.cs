@@ -27,16 +27,16 @@ namespace Diomedes.Shared
 
         public static RaceCheckpointCompletedPacket AthenaReadFrom(BinaryReader reader)
         {
-            var tYPE = (RaceCheckpointType)reader.ReadByte();
-            var cREWID = reader.ReadByte();
+            var type = (RaceCheckpointType)reader.ReadByte();
+            var crewID = reader.ReadByte();
             var quota = reader.ReadInt32();
             var day = reader.ReadInt32();
             var placement = reader.ReadInt32();
 
             return new RaceCheckpointCompletedPacket()
             {
-                Type = tYPE,
-                CrewID = cREWID,
+                Type = type,
+                CrewID = crewID,
                 Quota = quota,
                 Day = day,
                 Placement = placement

@@ -22,7 +22,7 @@ namespace Diomedes.Shared.Packets
 
         public static CompetitiveModListPacket AthenaReadFrom(BinaryReader reader)
         {
-            string[] mODGUIDS;
+            string[] modGuids;
             {
                 var length = reader.ReadInt32();
 
@@ -32,7 +32,7 @@ namespace Diomedes.Shared.Packets
                         $"ModGUIDS has a length of {length} exceeding the max 255");
                 }
 
-                mODGUIDS = new string[length];
+                modGuids = new string[length];
 
                 for (var i = 0; i < length; i++)
                 {
@@ -47,13 +47,13 @@ namespace Diomedes.Shared.Packets
                     var chars = Encoding.Unicode.GetChars(
                         reader.ReadBytes(length0));
 
-                    mODGUIDS[i] = new string(chars);
+                    modGuids[i] = new string(chars);
                 }
             }
 
             return new CompetitiveModListPacket()
             {
-                ModGUIDS = mODGUIDS
+                ModGUIDS = modGuids
             };
         }
 

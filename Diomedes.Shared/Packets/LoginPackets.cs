@@ -202,8 +202,8 @@ namespace Diomedes.Shared.Packets
 
         public static LoginSuccessPacket AthenaReadFrom(BinaryReader reader)
         {
-            var uSERINFO = UserInfo.AthenaReadFrom(reader);
-            string sESSIONTOKEN;
+            var userInfo = UserInfo.AthenaReadFrom(reader);
+            string sessionToken;
             {
                 var length = reader.ReadInt32();
 
@@ -216,23 +216,23 @@ namespace Diomedes.Shared.Packets
                 var chars = Encoding.Unicode.GetChars(
                     reader.ReadBytes(length));
 
-                sESSIONTOKEN = new string(chars);
+                sessionToken = new string(chars);
             }
 
             return new LoginSuccessPacket()
             {
-                UserInfo = uSERINFO,
-                SessionToken = sESSIONTOKEN
+                UserInfo = userInfo,
+                SessionToken = sessionToken
             };
         }
 
         public void AthenaWriteTo(BinaryWriter writer)
         {
             UserInfo.AthenaWriteTo(writer);
-            var sSESSIONTOKEN = Encoding.Unicode.GetBytes(SessionToken);
+            var sSessionToken = Encoding.Unicode.GetBytes(SessionToken);
 
-            writer.Write(sSESSIONTOKEN.Length);
-            writer.Write(sSESSIONTOKEN);
+            writer.Write(sSessionToken.Length);
+            writer.Write(sSessionToken);
         }
     }
 
@@ -254,11 +254,11 @@ namespace Diomedes.Shared.Packets
 
         public static LoginFailPacket AthenaReadFrom(BinaryReader reader)
         {
-            var rEASON = (LoginFailReason)reader.ReadByte();
+            var reason = (LoginFailReason)reader.ReadByte();
 
             return new LoginFailPacket()
             {
-                Reason = rEASON
+                Reason = reason
             };
         }
 

@@ -55,11 +55,11 @@ namespace Diomedes.Shared.Packets
 
         public static MatchJoinFailPacket AthenaReadFrom(BinaryReader reader)
         {
-            var rEASON = (LobbyJoinFailReason)reader.ReadByte();
+            var reason = (LobbyJoinFailReason)reader.ReadByte();
 
             return new MatchJoinFailPacket()
             {
-                Reason = rEASON
+                Reason = reason
             };
         }
 

@@ -23,11 +23,11 @@ namespace Diomedes.Shared.Packets
 
         public static NewCrewPacket AthenaReadFrom(BinaryReader reader)
         {
-            var cREWINFO = CrewInfo.AthenaReadFrom(reader);
+            var crewInfo = CrewInfo.AthenaReadFrom(reader);
 
             return new NewCrewPacket()
             {
-                CrewInfo = cREWINFO
+                CrewInfo = crewInfo
             };
         }
 
