@@ -26,7 +26,7 @@ public static class Host
     {
         EngineLoop.Init();
         Paths.SetGameRoot(gameRoot);
-        var plugins = new[] { ("DawnLib", "stubs/DawnLib", "DawnLib.dll"), ("Diomedes", "003_DiomedesClient", "Diomedes.Client.dll") }
+        var plugins = new[] { ("DawnLib", "stubs/DawnLib", "DawnLib.dll"), ("Diomedes", "Diomedes.Client", "Diomedes.Client.dll") }
             .Select(p => Path.Combine(CopyBuildOutput(p.Item2, Path.Combine(Paths.PluginPath, p.Item1)), p.Item3))
             .ToList();
         AssemblyLoadContext.Default.Resolving += (context, name) => plugins
