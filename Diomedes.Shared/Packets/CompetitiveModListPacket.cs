@@ -63,9 +63,9 @@ namespace Diomedes.Shared.Packets
 
             foreach (var element in ModGUIDS)
             {
-                var e = Encoding.Unicode.GetBytes(element);
-                writer.Write(e.Length);
-                writer.Write(e);
+                var elementBytes = Encoding.Unicode.GetBytes(element);
+                writer.Write(elementBytes.Length);
+                writer.Write(elementBytes);
             }
         }
     }
