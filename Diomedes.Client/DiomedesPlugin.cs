@@ -31,7 +31,7 @@ using UnityEngine;
 
 namespace Diomedes.Client;
 
-[BepInPlugin("me.valmetia.diomedes", "Diomedes.Client", "0.9.1")]
+[BepInPlugin("me.valmetia.diomedes", "Diomedes.Client", PluginInfo.PluginVersion)]
 [BepInDependency("com.github.teamxiaolan.dawnlib", BepInDependency.DependencyFlags.HardDependency)]
 public partial class DiomedesPlugin : BaseUnityPlugin
 {
@@ -96,7 +96,7 @@ public partial class DiomedesPlugin : BaseUnityPlugin
             seriLoggerConfig.WriteTo.File(new JsonFormatter(), RootInstancePath + "/full.log.json");
         }
         _seriLogger = seriLoggerConfig.CreateLogger();
-        Logger.Information("Diomedes version: {version}", "0.9.1");
+        Logger.Information("Diomedes version: {version}", PluginInfo.PluginVersion);
     }
 
     internal static ILogger? SetupLogging<T>()

@@ -66,12 +66,12 @@ public class ClientBingoGame : ClientGameMode
         {
             if (Match.IsCaptain)
             {
-                byte b = (byte)(x * RealBoard.GetLength(0) + y);
+                byte challengeID = (byte)(x * RealBoard.GetLength(0) + y);
                 DiomedesPlugin.NetworkManager.SendPacket(new BingoChallengeCompletePacket()
                 {
-                    ChallengeID = b,
+                    ChallengeID = challengeID,
                 });
-                Logger.Debug("BingoChallenge.OnComplete; key = {Key}; i = {i}; x = {x}; y = {y}", key, b, x, y);
+                Logger.Debug("BingoChallenge.OnComplete; key = {Key}; i = {i}; x = {x}; y = {y}", key, challengeID, x, y);
             }
         };
     }

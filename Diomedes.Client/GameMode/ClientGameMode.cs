@@ -61,7 +61,7 @@ public abstract class ClientGameMode : IPacketHandler, IGameMode
     #region RPCS
 
     [AthenaPacketHandler]
-    private void OnStartStartDay(StartDayPacket packet) {
+    private void OnStartDay(StartDayPacket packet) {
         Logger.Debug("Server sent StartDay packet!");
         Dawn.Internal.StartMatchLeverRefs.Instance.PullLeverAnim(true);
         Dawn.Internal.StartMatchLeverRefs.Instance.StartGame();
@@ -69,8 +69,7 @@ public abstract class ClientGameMode : IPacketHandler, IGameMode
 
     [AthenaPacketHandler]
     private void OnSetupCountdown(SetupCountdownPacket packet) {
-        var time = packet.Seconds;
-        HUDManager.Instance.DisplayTip(new Dawn.Utils.HUDDisplayTip("Starting soon...", $"Starting in {time} seconds"));
+        HUDManager.Instance.DisplayTip(new Dawn.Utils.HUDDisplayTip("Starting soon...", $"Starting in {packet.Seconds} seconds"));
     }
 
     #endregion
@@ -138,12 +137,12 @@ public abstract class ClientGameMode : IPacketHandler, IGameMode
         };
 
     private void RefreshGameSettings(IGameSettings settings) {
-        using var d = new MemoryStream();
-        using var writer = new BinaryWriter(d);
+        using var stream = new MemoryStream();
+        using var writer = new BinaryWriter(stream);
         settings.AthenaWriteTo(writer);
         DiomedesPlugin.NetworkManager.SendPacket(new NewGameSettingsPacket {
             Type = settings.SettingsType,
-            Data = d.ToArray()
+            Data = stream.ToArray()
         });
     }
 
@@ -189,7 +188,7 @@ public abstract class ClientGameMode : IPacketHandler, IGameMode
             _router = new PacketRegister()
                 .RegisterPacket(StartDayPacket.ID, (reader, _) => {
                     var packet = StartDayPacket.AthenaReadFrom(reader);
-                    OnStartStartDay(packet);
+                    OnStartDay(packet);
                     return Task.CompletedTask;
                 })
                 .RegisterPacket(SetupCountdownPacket.ID, (reader, _) => {

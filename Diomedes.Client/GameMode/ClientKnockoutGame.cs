@@ -341,7 +341,7 @@ public class ClientKnockoutGame : ClientGameMode
         settings.CreateNewSetting("Knockout Settings", IntInputMatchSetting.Create("Safe Quotas", GameSettings.SafeQuotas, new BoundedRange(0, 3)), this.SetAndRefresh(GameSettings, (KnockoutGameSettings gameSettings, int value) => gameSettings.SafeQuotas = value));
         settings.CreateNewSetting("Knockout Settings", ToggleMatchSetting.Create("Generate Locally", GameSettings.GenerateLocally), this.SetAndRefresh(GameSettings, (KnockoutGameSettings gameSettings, bool value) => gameSettings.GenerateLocally = value));
 
-        settings.CreateNewSetting("ScrapClear Settings", ToggleMatchSetting.Create("Include Dine in Moon Pool", GameSettings.IncludeDine), this.SetAndRefresh(GameSettings, (KnockoutGameSettings scrapClearSettings, bool value) => scrapClearSettings.IncludeDine = value));
+        settings.CreateNewSetting("ScrapClear Settings", ToggleMatchSetting.Create("Include Dine in Moon Pool", GameSettings.IncludeDine), this.SetAndRefresh(GameSettings, (KnockoutGameSettings gameSettings, bool value) => gameSettings.IncludeDine = value));
 		settings.CreateNewSetting("ScrapClear Settings", ToggleMatchSetting.Create("Exclude Weapons from Scrap Clear", ScrapClearSettings.ExcludeCertainWeapons), this.SetAndRefresh(ScrapClearSettings, (ScrapClearSettings scrapClearSettings, bool value) => scrapClearSettings.ExcludeCertainWeapons = value));
 		settings.CreateNewSetting("ScrapClear Settings", ToggleMatchSetting.Create("Auto Sell Items", ScrapClearSettings.AutoSell), this.SetAndRefresh(ScrapClearSettings, (ScrapClearSettings scrapClearSettings, bool value) => scrapClearSettings.AutoSell = value));
 	}

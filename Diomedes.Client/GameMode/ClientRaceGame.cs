@@ -51,8 +51,8 @@ namespace Diomedes.Client.GameMode
             {
                 return;
             }
-            var gs = UnityEngine.Object.FindObjectsOfType<GrabbableObject>();
-            var scrap = gs.Grab(GrabbableObjectFilter.NonExcluded | GrabbableObjectFilter.Excluded | GrabbableObjectFilter.Special, out var totalScrapValue,
+            var items = UnityEngine.Object.FindObjectsOfType<GrabbableObject>();
+            var scrap = items.Grab(GrabbableObjectFilter.NonExcluded | GrabbableObjectFilter.Excluded | GrabbableObjectFilter.Special, out var totalScrapValue,
                 DiomedesTags.ScrapRemoveExcludeable, Logger);
             var weaponScrap = scrap.Grab(GrabbableObjectFilter.Excluded, out var weaponScrapSum,
                 DiomedesTags.ScrapRemoveExcludeable, Logger);
@@ -181,21 +181,17 @@ namespace Diomedes.Client.GameMode
             {
                 case RaceCheckpointType.Day:
                     {
-                        int quota = packet.Quota;
-                        int day = packet.Day;
-                        response = $"{crewName} has completed Q{quota}D{day}";
+                        response = $"{crewName} has completed Q{packet.Quota}D{packet.Day}";
                             }
                     break;
                 case RaceCheckpointType.Quota:
                     {
-                        int quota = packet.Quota;
-                        response = $"{crewName} has completed Quota {quota}";
+                        response = $"{crewName} has completed Quota {packet.Quota}";
                         }
                     break;
                 case RaceCheckpointType.Game:
                     {
-                        int placement = packet.Placement;
-                        response = $"{crewName} has completed the race in {placement.ToOrdinal()}";
+                        response = $"{crewName} has completed the race in {packet.Placement.ToOrdinal()}";
                         }
                     break;
             }
@@ -317,7 +313,7 @@ namespace Diomedes.Client.GameMode
 
             settings.CreateNewSetting("Race Settings",
                 DropdownMatchSetting.Create("Completion Broadcast Mode", Enum.GetNames(typeof(CompletionBroadcastMode))),
-                SetAndRefresh(GameSettings, (RaceGameSettings gameSettings, int value) => gameSettings.CompletionBroadcast = (CompletionBroadcastMode)(byte)value));
+                SetAndRefresh(GameSettings, (RaceGameSettings gameSettings, int value) => gameSettings.CompletionBroadcast = (CompletionBroadcastMode)value));
 
             settings.CreateNewSetting("ScrapClear Settings", ToggleMatchSetting.Create("Exclude Weapons from Scrap Clear", ScrapClearSettings.ExcludeCertainWeapons),
                 SetAndRefresh(ScrapClearSettings, (ScrapClearSettings scrapClearSettings, bool value) => scrapClearSettings.ExcludeCertainWeapons = value));

@@ -39,14 +39,14 @@ internal static class DefaultClientGeneratorHelpers
                 if (moon.Key == MoonKeys.Dine)
                     return false;
             if (moon.HasTag(tag)) return true;
-            var whatAmI = !new List<NamespacedKey>
+            var hasNoDiomedesTag = !new List<NamespacedKey>
             {
                 DiomedesTags.Earlygame,
                 DiomedesTags.Midgame,
                 DiomedesTags.Lategame
             }.Any(moon.HasTag);
-            if (whatAmI) DiomedesPlugin.Logger.Warning("{Moon} does not have any of the diomedes tags, defaulting to every quota", moon.Key);
-            return whatAmI;
+            if (hasNoDiomedesTag) DiomedesPlugin.Logger.Warning("{Moon} does not have any of the diomedes tags, defaulting to every quota", moon.Key);
+            return hasNoDiomedesTag;
 
         })
             .ToList();

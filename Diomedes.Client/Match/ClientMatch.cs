@@ -52,7 +52,7 @@ public class ClientMatch : IPacketHandler, ILogEventEnricher, IDisposable
     public bool IsCaptain => LocalUserCrew.CaptainUUID == LocalUserUUID;
     public CrewInfo LocalUserCrew => GetCrewFor(LocalUserUUID);
 
-    private UserInfo? GetPlayer(Guid uuid) => Crews.SelectMany<KeyValuePair<byte, CrewInfo>, UserInfo>(it => it.Value.Users).FirstOrDefault(it => it.UUID == uuid);
+    private UserInfo? GetPlayer(Guid uuid) => Crews.SelectMany(it => it.Value.Users).FirstOrDefault(it => it.UUID == uuid);
 
     public SaveMetadata Save { get; private set; }
 
@@ -230,7 +230,7 @@ public class ClientMatch : IPacketHandler, ILogEventEnricher, IDisposable
     }
 
     [AthenaPacketHandler]
-    private void UpdateMatchNamePacket(RenameMatchPacket packet)
+    private void HandleRenameMatchPacket(RenameMatchPacket packet)
     {
         Name = packet.NewName;
         OnMatchRenamed();
@@ -313,7 +313,7 @@ public class ClientMatch : IPacketHandler, ILogEventEnricher, IDisposable
     }).RegisterPacket(RenameMatchPacket.ID, (reader, conn) =>
     {
         var packet = RenameMatchPacket.AthenaReadFrom(reader);
-        UpdateMatchNamePacket(packet);
+        HandleRenameMatchPacket(packet);
         return Task.CompletedTask;
     }).RegisterPacket(PlayerLeftPacket.ID, (reader, conn) =>
     {

@@ -124,8 +124,7 @@ public class DiomedesNetworkManager : IPacketHandler
     {
         if (!string.IsNullOrEmpty(packet.SessionToken))
         {
-            var token = packet.SessionToken!;
-            AuthStorage?.SaveSessionToken(token);
+            AuthStorage?.SaveSessionToken(packet.SessionToken!);
         }
         
         _loginAttemptTCS.TrySetResult(packet.UserInfo);
@@ -166,7 +165,7 @@ public class DiomedesNetworkManager : IPacketHandler
     }
     
     [AthenaPacketHandler]
-    private void JoinGameLobbyPacket(JoinGameLobbyPacket packet)
+    private void OnJoinGameLobbyPacket(JoinGameLobbyPacket packet)
     {
         if (CurrentMatch == null) 
         {
@@ -200,14 +199,14 @@ public class DiomedesNetworkManager : IPacketHandler
     }
 
     [AthenaPacketHandler]
-    private void ServerInfoPacket(ServerInfoPacket packet)
+    private void OnServerInfoPacket(ServerInfoPacket packet)
     {
         _logger.Debug("ServerInfoPacket");
         ServerInfo = packet.ServerInfo;
         _infoTCS.SetResult(ServerInfo);
         _logger.Debug(
             "Got server info! Server version is {serverVersion}, Client version is {clientVersion}",
-            ServerInfo.Version, "0.9.1");
+            ServerInfo.Version, PluginInfo.PluginVersion);
     }
 
     [AthenaPacketHandler]
@@ -219,13 +218,12 @@ public class DiomedesNetworkManager : IPacketHandler
             return;
         }
 
-        var matchInfo = packet.MatchInfo;
-        CurrentMatch = new ClientMatch(matchInfo, _conn);
+        CurrentMatch = new ClientMatch(packet.MatchInfo, _conn);
         OnJoinMatch(CurrentMatch);
     }
 
     [AthenaPacketHandler]
-    private void MatchJoinFailPacket(MatchJoinFailPacket packet)
+    private void OnMatchJoinFailPacket(MatchJoinFailPacket packet)
     {
         var reason = packet.Reason;
         _logger.Error("Failed to join match! {reason}", reason);
@@ -237,8 +235,7 @@ public class DiomedesNetworkManager : IPacketHandler
     {
         LeaveMatch(true);
 
-        var message = packet.Message;
-        MenuManagerRefs.Instance.DisplayMenuNotification(message, "[ Okay ]", true);
+        MenuManagerRefs.Instance.DisplayMenuNotification(packet.Message, "[ Okay ]", true);
     }
 
     [AthenaPacketHandler]
@@ -416,12 +413,12 @@ public class DiomedesNetworkManager : IPacketHandler
             if (authenticatedUser == null)
             {
                 _logger.Information("Saved session unavailable or expired. using normal login.");
-                AthenaPacket usernamePasswordPacket;
+                AthenaPacket loginPacket;
                 if (ShouldUseDiscordLogin())
                 {
                     _discordAuth.CheckAuth(ServerInfo.DiscordClientID);
                     var discordAuthCode = await _discordAuth.AwaitAuthCode();
-                    usernamePasswordPacket = new LoginDiscordPacket
+                    loginPacket = new LoginDiscordPacket
                     {
                         AuthCode = discordAuthCode,
                         SteamID = steamID,
@@ -430,7 +427,7 @@ public class DiomedesNetworkManager : IPacketHandler
                 }
                 else
                 {
-                    usernamePasswordPacket = new LoginGuestPacket
+                    loginPacket = new LoginGuestPacket
                     {
                         PreferredUsername = GameNetworkManager.Instance.disableSteam
                             ? String.Empty
@@ -440,11 +437,11 @@ public class DiomedesNetworkManager : IPacketHandler
                     };
                 }
 
-                if (GameNetworkManager.Instance.gameVersionNum > 81)
+                if (GameNetworkManager.Instance.gameVersionNum > DiomedesHelpers.LATEST_LC_VERSION)
                     _logger.Warning("Current LethalCompany version: v{lcVersion}. This version of diomedes supports up to v{latestlcVersion}, expect issues",
-                        GameNetworkManager.Instance.gameVersionNum, 81);
+                        GameNetworkManager.Instance.gameVersionNum, DiomedesHelpers.LATEST_LC_VERSION);
                 
-                authenticatedUser = await SendLoginPacketAndWait(usernamePasswordPacket);
+                authenticatedUser = await SendLoginPacketAndWait(loginPacket);
             }
 
             if (authenticatedUser == null)
@@ -475,15 +472,15 @@ public class DiomedesNetworkManager : IPacketHandler
         _conn.DisposeAsync();
     }
 
-    private PacketRegister? id = null;
+    private PacketRegister? _router = null;
     private PacketRegister Router
     {
         get
         {
-            if (id != null)
-                return id;
+            if (_router != null)
+                return _router;
             
-            return id = new PacketRegister()
+            return _router = new PacketRegister()
                 .RegisterPacket(LoginSuccessPacket.ID, (reader, conn) =>
                 {
                     var packet = LoginSuccessPacket.AthenaReadFrom(reader);
@@ -508,14 +505,14 @@ public class DiomedesNetworkManager : IPacketHandler
                 .RegisterPacket(Diomedes.Shared.JoinGameLobbyPacket.ID, (reader, conn) =>
                 {
                     var packet = Diomedes.Shared.JoinGameLobbyPacket.AthenaReadFrom(reader);
-                    JoinGameLobbyPacket(packet);
+                    OnJoinGameLobbyPacket(packet);
                     
                     return Task.CompletedTask;
                 })
                 .RegisterPacket(Diomedes.Shared.Packets.ServerInfoPacket.ID, (reader, conn) =>
                 {
                     var packet = Diomedes.Shared.Packets.ServerInfoPacket.AthenaReadFrom(reader);
-                    ServerInfoPacket(packet);
+                    OnServerInfoPacket(packet);
                     
                     return Task.CompletedTask;
                 })
@@ -529,7 +526,7 @@ public class DiomedesNetworkManager : IPacketHandler
                 .RegisterPacket(Diomedes.Shared.Packets.MatchJoinFailPacket.ID, (reader, conn) =>
                 {
                     var packet = Diomedes.Shared.Packets.MatchJoinFailPacket.AthenaReadFrom(reader);
-                    MatchJoinFailPacket(packet);
+                    OnMatchJoinFailPacket(packet);
                     
                     return Task.CompletedTask;
                 })

@@ -67,7 +67,7 @@ internal static class GameNetworkManagerPatch
 
         ulong lobbyID = 0;
         if (GameNetworkManager.Instance.currentLobby.HasValue)
-            lobbyID = (ulong) GameNetworkManager.Instance.currentLobby.Value.Id;
+            lobbyID = GameNetworkManager.Instance.currentLobby.Value.Id;
 
         DiomedesPlugin.NetworkManager.SendPacket(new CaptainReadyPacket
         {

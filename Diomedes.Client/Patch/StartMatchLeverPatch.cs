@@ -34,11 +34,11 @@ internal static class StartMatchLeverPatch {
 
         self.triggerScript.interactable = true;
 
-        var matchState =
+        var leverState =
             StartOfRoundRefs.Instance.inShipPhase ? MatchLeverState.InShip : MatchLeverState.NotInShip;
 
-        foreach (var res in _predicates) {
-            if (res.Evaluate(matchState) is MatchLeverResult.FailResult { Reason: var reason }) {
+        foreach (var predicate in _predicates) {
+            if (predicate.Evaluate(leverState) is MatchLeverResult.FailResult { Reason: var reason }) {
                 self.triggerScript.disabledHoverTip = $"[ {reason} ]";
                 self.triggerScript.interactable = false;
                 break;

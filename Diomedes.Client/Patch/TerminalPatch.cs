@@ -39,8 +39,8 @@ internal static class TerminalPatch {
         }
 
         if (DiomedesPlugin.CurrentMatch.GameMode is ClientKnockoutGame knockoutGame) {
-            var crewsData = knockoutGame.QuotaData;
-            if (crewsData == null) {
+            var quotaData = knockoutGame.QuotaData;
+            if (quotaData == null) {
                 text.Append("\n\n(waiting for other crews to be ready..)\n\n");
             } else {
                 text
@@ -49,16 +49,14 @@ internal static class TerminalPatch {
                     .Append(
                         "\nThe schedule will change after the profit quota and should be checked regularly.")
                     .Append("\n\n")
-                    .Append(BuildRaceGameDataMoonCatalogue(crewsData));
+                    .Append(BuildRaceGameDataMoonCatalogue(quotaData));
             }
         }
 
-        originalText = text.ToString();
-        return originalText;
+        return text.ToString();
     }
 
     private static string BuildRaceGameDataMoonCatalogue(QuotaInfo info) {
-        var text = string.Empty;
         var builder = new List<string>();
         foreach (var (day, i) in info.Days.Select((x, y) => (x, y))) {
             var moon = LethalContent.Moons[NamespacedKey.ForceParse(day.MoonKey).AsTyped<DawnMoonInfo>()];
@@ -72,8 +70,7 @@ internal static class TerminalPatch {
             builder.Add("");
         }
 
-        text += string.Join('\n', builder);
-        return text;
+        return string.Join('\n', builder);
     }
 
     private static void SetFirstDayInRace(On.Terminal.orig_Start orig, Terminal self) {

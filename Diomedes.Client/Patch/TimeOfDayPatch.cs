@@ -76,7 +76,7 @@ internal static class TimeOfDayPatch {
 
 
         // Replace the text above the deadline text to show match stats. And the profit quota text just due to slop.
-        if (DiomedesPlugin.CurrentMatch.GameMode is ClientKnockoutGame kocGame) {
+        if (DiomedesPlugin.CurrentMatch.GameMode is ClientKnockoutGame knockoutGame) {
             if (self.quotaFulfilled <= 0) {
                 StartOfRound.Instance.profitQuotaMonitorText.text =
                     "AS MUCH PROFIT AS POSSIBLE";
@@ -85,7 +85,7 @@ internal static class TimeOfDayPatch {
                     $"PROFIT: ${self.quotaFulfilled}";
             }
             StartOfRound.Instance.deadlineMonitorText.text +=
-                $"\nLIVES: {kocGame.Lives}\n{kocGame.CompletedCrews}/{kocGame.AliveCrews} DONE";
+                $"\nLIVES: {knockoutGame.Lives}\n{knockoutGame.CompletedCrews}/{knockoutGame.AliveCrews} DONE";
             self.profitQuota = 0; // Hack to not make the deadline timer start after working val >= profitQuota
         }
 

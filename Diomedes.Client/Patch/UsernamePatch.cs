@@ -59,8 +59,8 @@ internal static class UsernamePatch
         if(playerControllerB.IsLocalPlayer())
             return DiomedesPlugin.NetworkManager.LocalUser.Username;
 
-        UserInfo[] crewInfos = DiomedesPlugin.CurrentMatch.Crews.SelectMany(it => it.Value.Users).ToArray();
-        UserInfo? userInfo = crewInfos.FirstOrDefault(it => it.SteamId == playerControllerB.playerSteamId);
+        UserInfo[] users = DiomedesPlugin.CurrentMatch.Crews.SelectMany(it => it.Value.Users).ToArray();
+        UserInfo? userInfo = users.FirstOrDefault(it => it.SteamId == playerControllerB.playerSteamId);
             
         return userInfo is not null ? userInfo.Username : originalUsername;
     }

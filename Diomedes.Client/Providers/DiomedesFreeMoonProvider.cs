@@ -49,7 +49,7 @@ public class DiomedesMoonPurchasePredicate : ITerminalPurchasePredicate
         }
 
         QuotaInfo? quotaInfo = null;
-        if (DiomedesPlugin.CurrentMatch.GameMode is ClientRaceGame quotaGame)
+        if (DiomedesPlugin.CurrentMatch.GameMode is ClientRaceGame raceGame)
         {
             // allow ALL company purchases
             if (moonInfo.HasTag(Tags.Company))
@@ -57,7 +57,7 @@ public class DiomedesMoonPurchasePredicate : ITerminalPurchasePredicate
                 return TerminalPurchaseResult.Success();
             }
 
-            quotaInfo = quotaGame.GameData?.Quotas[TimeOfDay.Instance.timesFulfilledQuota];
+            quotaInfo = raceGame.GameData?.Quotas[TimeOfDay.Instance.timesFulfilledQuota];
         }
         if (DiomedesPlugin.CurrentMatch.GameMode is ClientKnockoutGame knockoutGame)
         {

@@ -59,7 +59,7 @@ public class UI_ChatBox : MonoBehaviour {
       SendMessage();
     });
 
-    _inputField.characterLimit = 65535;
+    _inputField.characterLimit = ushort.MaxValue;
     _inputField.richText = false;
   }
 

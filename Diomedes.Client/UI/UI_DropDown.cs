@@ -29,8 +29,8 @@ public class UI_DropDown : MonoBehaviour, IPointerExitHandler {
       Destroy(gameObject);
     });
 
-    TextMeshProUGUI msgText = newButton.GetComponentInChildren<TextMeshProUGUI>();
-    msgText.text = string.Format(_buttonTextFormat, text);
+    TextMeshProUGUI buttonText = newButton.GetComponentInChildren<TextMeshProUGUI>();
+    buttonText.text = string.Format(_buttonTextFormat, text);
     return this;
   }
 

@@ -48,11 +48,9 @@ public class UI_MatchLobbyScreen : MonoBehaviour {
   }
 
   private void OnSendChat(ChatRequest req) {
-    var req_packet = new ChatRequestPacket {
+    DiomedesPlugin.NetworkManager.SendPacket(new ChatRequestPacket {
       Request = req,
-    };
-
-    DiomedesPlugin.NetworkManager.SendPacket(req_packet);
+    });
   }
 
   private void OnDisable() {

@@ -8,6 +8,6 @@ public class UI_VersionNumber : MonoBehaviour {
   private TMP_Text _versionText;
 
   private void Awake() {
-    _versionText.text = "v0.9.1";
+    _versionText.text = $"v{PluginInfo.PluginVersion}";
   }
 }

@@ -85,7 +85,7 @@ namespace Diomedes.Client.GameMode.Bingo
         {
             BingoPatches.Init();
 
-            var combatGroup = DiomedesClientAPI.DefineBingoChallengeGroup(DiomedesKeys.CombatGroup, builder =>
+            DiomedesClientAPI.DefineBingoChallengeGroup(DiomedesKeys.CombatGroup, builder =>
             {
                 builder.WithMaxAmount(3);
             });

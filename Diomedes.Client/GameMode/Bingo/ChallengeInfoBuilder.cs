@@ -7,7 +7,7 @@ public class ChallengeInfoBuilder
 {
     private NamespacedKey<ChallengeInfo>           _key;
     private Func<BingoChallenge>                   _factory;
-    private ChallengeDifficulty                    _diffuclty = ChallengeDifficulty.Medium;
+    private ChallengeDifficulty                    _difficulty = ChallengeDifficulty.Medium;
     private int                                    _minPlayers = 1;
     private List<NamespacedKey<ChallengeGroup>>     _groups = new List<NamespacedKey<ChallengeGroup>>();
 
@@ -19,7 +19,7 @@ public class ChallengeInfoBuilder
 
     public ChallengeInfoBuilder WithDifficulty(ChallengeDifficulty difficulty)
     {
-        _diffuclty = difficulty;
+        _difficulty = difficulty;
         return this;
     }
 
@@ -42,6 +42,6 @@ public class ChallengeInfoBuilder
     
     internal ChallengeInfo Build()
     {
-        return new ChallengeInfo(_key, _factory, _diffuclty, _minPlayers, _groups);
+        return new ChallengeInfo(_key, _factory, _difficulty, _minPlayers, _groups);
     }
 }

@@ -75,16 +75,16 @@ public class BC_CollectScrap : BingoChallenge
             sb.Append(" or less");
         }
 
-        BingoUIState n = new() {
+        BingoUIState state = new() {
             Name = sb.ToString()
         };
         if (ItemKey != null) {
             if (LethalContent.Items.TryGetValue(ItemKey, out DawnItemInfo info)) {
-                n.CarosuelSprites.Add(info.Item.itemIcon);
+                state.CarosuelSprites.Add(info.Item.itemIcon);
             }
         }
 
-        return n;
+        return state;
     }
 
     public NamespacedKey<DawnItemInfo> ItemKey { get; set; } = null; // null so this will work to count all items based off of value or number of items

@@ -13,7 +13,7 @@ public class BC_InversePaid : BingoChallenge
         BingoPatches.OnPlayerEntranceTeleport += OnPlayerEntranceTeleport;
     }
 
-    private void OnEndOfDay(int obj)
+    private void OnEndOfDay(int scrapCollected)
     {
         _validPlayersForChallenge.Clear();
     }
@@ -30,7 +30,7 @@ public class BC_InversePaid : BingoChallenge
 
     private void OnPlayerShipTeleport(PlayerControllerB player, ShipTeleporter teleporter)
     {
-        if (teleporter.isInverseTeleporter && ((DawnMoonInfo)StartOfRound.Instance.currentLevel.GetDawnInfo()).HasTag(Tags.Paid)) {
+        if (teleporter.isInverseTeleporter && StartOfRound.Instance.currentLevel.GetDawnInfo().HasTag(Tags.Paid)) {
             _validPlayersForChallenge.Add(player);
         }
         if (teleporter.isInverseTeleporter == false && _validPlayersForChallenge.Contains(player)) {
